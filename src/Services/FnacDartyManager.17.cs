@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Marketplace.FnacDarty.Api;
+using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
+using Nop.Core;
+using Nop.Core.Domain.Shipping;
+
+namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
+
+public partial class FnacDartyManager
+{
+    public async Task AddTrackingInfoToFnacDartyOrderAsync(Nop.Core.Domain.Shipping.Shipment shipment)
+    {
+        var trackingNumber = GetTrackingNumber(shipment);
+        if (string.IsNullOrEmpty(trackingNumber))
+            return;
+
+        var order = await _fnacDartyOrderService.GetByOrderIdAsync(shipment.OrderId);
+        if (order is null)
+            return;
+
+        var account = await _accountService.GetAccountByIdAsync(order.AccountId);
+        if (account is null || !account.Active || !account.UploadShipments || !FnacDartyAccountService.HasCredentials(account))
+            return;
+
+        var orderItemIds = (await _shipmentService.GetShipmentItemsByShipmentIdAsync(shipment.Id))
+            .Select(item => item.OrderItemId).ToList();
+
+        var lines = (await _fnacDartyOrderService.GetLinesAsync(order.Id))
+            .Where(line => !line.OrderItemCancelled && orderItemIds.Contains(line.OrderItemId)).ToList();
+
+        if (!lines.Any())
+            return;
+
+        if (!string.IsNullOrEmpty(await CheckLicenseAsync()))
+            return;
+
+        var carrierCode = GetCarrierCode(account, await _orderService.GetOrderByIdAsync(order.OrderId));
+
+        var update = new OrderUpdate
+        {
+            OrderId = order.FnacOrderId,
+            Action = FnacDartyDefaults.OrderActionUpdate,
+            Lines = lines.Select(line => new OrderUpdateLine
+            {
+                OrderLineId = line.FnacOrderLineId,
+                ProductRef = line.FnacProductRef,
+                Quantity = line.Quantity,
+                TrackingNumber = trackingNumber,
+                TrackingCompany = carrierCode
+            }).ToList()
+        };
+
+        var (response, result) = await _fnacDartyHttpClient.UpdateOrdersAsync(account, update);
+        var orderResult = result?.Orders.FirstOrDefault();
+
+        // Keep record of the delivery reference per shipped FNAC order line.
+        var updatedLines = new List<FnacDartyOrderLine>();
+        if (response.IsSuccess && orderResult is not null)
+        {
+            foreach (var line in lines)
+            {
+                var lineResult = orderResult.Lines.FirstOrDefault(r =>
+                    r.OrderLineId == line.FnacOrderLineId && r.ProductRef == line.FnacProductRef);
+
+                if (lineResult?.IsOk != true && (lineResult is not null || !orderResult.IsOk))
+                    continue;
+
+                line.TrackingNumber = trackingNumber;
+                line.TrackingCompany = carrierCode;
+                await _fnacDartyOrderService.UpdateLineAsync(line);
+                updatedLines.Add(line);
+            }
+        }
+
+        if (updatedLines.Count == lines.Count)
+        {
+            await AddOrderNoteAsync(order.OrderId,
+                $"Tracking number {trackingNumber} ({carrierCode}): {FormatLines(updatedLines)}");
+
+            await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Info,
+                $"Tracking number {trackingNumber} - FNAC order {order.FnacOrderId}",
+                response.FormatDetails(), order.OrderId, 0, order.FnacOrderId);
+            return;
+        }
+
+        // Some or all shipped lines could not be sent to FNAC.
+        if (updatedLines.Any())
+            await AddOrderNoteAsync(order.OrderId,
+                $"Tracking number {trackingNumber} ({carrierCode}): {FormatLines(updatedLines)}");
+
+        var error = response.IsSuccess
+            ? FnacXml.FormatErrors(orderResult?.Errors ?? new List<ApiError>())
+            : response.Error;
+
+        await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Error,
+            $"Tracking number {trackingNumber} - FNAC order {order.FnacOrderId}: {error}",
+            response.FormatDetails(), order.OrderId, 0, order.FnacOrderId);
+    }
+}

@@ -1,0 +1,49 @@
+using MelveVo.Plugin.Marketplace.FnacDarty.Api;
+using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
+using Nop.Core.Domain.Orders;
+using System.Globalization;
+
+namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
+
+public partial class FnacDartyManager
+{
+    protected static bool IsPaidLineState(string state) =>
+        state == FnacDartyDefaults.LineStateToShip
+        || IsFulfilledByFnacDartyLineState(state)
+        || IsShippedLineState(state);
+
+    protected static bool IsFulfilledByFnacDartyLineState(string state) =>
+        state == FnacDartyDefaults.LineStateToShipByFnacDarty ||
+        state == FnacDartyDefaults.LineStateToAcceptByFnacDarty;
+
+    protected static bool IsShippedLineState(string state) =>
+        state == FnacDartyDefaults.LineStateShipped ||
+        state == FnacDartyDefaults.LineStateNotReceived ||
+        state == FnacDartyDefaults.LineStateReceived;
+
+    protected static bool IsClosedLineState(string state) =>
+        state == FnacDartyDefaults.LineStateRefused ||
+        state == FnacDartyDefaults.LineStateCancelled ||
+        state == FnacDartyDefaults.LineStateRefunded;
+
+    /// <summary>
+    /// Readable summary of FnacDarty lines for order notes.
+    /// </summary>
+    protected static string FormatLines(IEnumerable<FnacDartyOrderLine> lines) => string.Join(", ",
+        lines.Select(line => $"#{line.OrderDetailId} {line.Reference} x{line.Quantity}"));
+
+    /// <summary>
+    /// Human-readable shipping method for an order update (marketplace-prefixed delivery mode).
+    /// </summary>
+    protected static string GetShippingMethod(FnacDartyAccount account, int? code)
+    {
+        var vendor = GetMarketplaceName(account);
+
+        if (!code.HasValue)
+            return vendor;
+
+        return FnacDartyDefaults.DeliveryModes.TryGetValue(code.Value, out var mode)
+            ? $"{vendor} - {mode}"
+            : $"{vendor} - {code.Value.ToString(CultureInfo.InvariantCulture)}";
+    }
+}
