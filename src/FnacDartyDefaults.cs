@@ -61,6 +61,21 @@ public class FnacDartyDefaults
     /// </summary>
     public static string ShippingRateComputationMethodSystemName => SystemName;
 
+    /// <summary>
+    /// Path of the admin views of the plugin
+    /// </summary>
+    public static string ViewPath => "~/Plugins/Marketplace.FnacDarty/Areas/Admin/Views";
+
+    /// <summary>
+    /// Root of the admin views shared by the panels (with a trailing slash)
+    /// </summary>
+    public static string CommonAdminViewsRoot => ViewPath + "/";
+
+    /// <summary>
+    /// System name of the permission to manage the offers
+    /// </summary>
+    public static string Permission => FnacDartyPermissionProvider.ManageOffers;
+
     #endregion
 
     #region Enum constants
@@ -617,6 +632,21 @@ public class FnacDartyDefaults
     /// Maximum number of characters of the tracking number sent to Fnac
     /// </summary>
     public static int MaxTrackingNumberLength => 32;
+
+    /// <summary>
+    /// Template of the order note of an imported order: {0} marketplace order id, {1} marketplace name, {2} fees, {3} VAT rate
+    /// </summary>
+    public static string ImportNoteTemplate => "Imported from {1}, order {0}, fees {2:0.00} EUR, VAT rate {3}";
+
+    /// <summary>
+    /// Text shown in place of a missing value
+    /// </summary>
+    public static string NotAvailable => "n/a";
+
+    /// <summary>
+    /// Format of the dates written in the order notes (UTC)
+    /// </summary>
+    public static string DateFormat => "yyyy-MM-dd HH:mm 'UTC'";
 
     #endregion
 

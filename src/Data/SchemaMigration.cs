@@ -42,38 +42,25 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Data
         public override void Up()
         {
             //tables are skipped when they already exist
-            if (!Schema.Table(AccountTableName).Column(nameof(FnacDartyAccount.Name)).Exists())
+            if (!Schema.Table(AccountTableName).Exists())
             {
                 Create.TableFor<FnacDartyAccount>();
             }
-            if (!Schema.Table(OfferTableName).Column(nameof(FnacDartyOffer.Name)).Exists())
+            if (!Schema.Table(OfferTableName).Exists())
             {
                 Create.TableFor<FnacDartyOffer>();
             }
-            if (!Schema.Table(OrderTableName).Column(nameof(FnacDartyOrder.Name)).Exists())
+            if (!Schema.Table(OrderTableName).Exists())
             {
                 Create.TableFor<FnacDartyOrder>();
             }
-            if (!Schema.Table(OrderLineTableName).Column(nameof(FnacDartyOrderLine.Name)).Exists())
+            if (!Schema.Table(OrderLineTableName).Exists())
             {
                 Create.TableFor<FnacDartyOrderLine>();
             }
-            if (!Schema.Table(LogTableName).Column(nameof(FnacDartyLog.Name)).Exists())
+            if (!Schema.Table(LogTableName).Exists())
             {
                 Create.TableFor<FnacDartyLog>();
-            }
-
-            if (Schema.Table(AccountTableName).Column(nameof(FnacDartyAccount.Name)).Exists() &&
-                !Schema.Table(AccountTableName).Column(nameof(FnacDartyAccount.CustomerId)).Exists())
-            {
-                Alter.Table(AccountTableName)
-                    .AddColumn(nameof(FnacDartyAccount.CustomerId)).AsString(3).Nullable();
-            }
-            if (Schema.Table(OrderLineTableName).Column(nameof(FnacDartyOrderLine.Name)).Exists() &&
-                !Schema.Table(OrderLineTableName).Column(nameof(FnacDartyOrderLine.OfferUserData)).Exists())
-            {
-                Alter.Table(OrderLineTableName)
-                    .AddColumn(nameof(FnacDartyOrderLine.OfferUserData)).AsString(100).Nullable();
             }
 
             CreateUniqueIndex(OfferTableName, IdxOfferAccountEan,
@@ -117,7 +104,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Data
 
             foreach (var table in tables)
             {
-                if (Schema.Table(table).Column(nameof(FnacDartyAccount.Name)).Exists())
+                if (Schema.Table(table).Exists())
                 {
                     Delete.Table(table);
                 }

@@ -89,7 +89,7 @@ public class EventConsumers :
 
         try
         {
-            await _fnacDartyManager.RefundOrderOnFnacDartyAsync(order);
+            await _fnacDartyManager.CancelOrderAsync(order);
         }
         catch (Exception ex)
         {
@@ -110,9 +110,10 @@ public class EventConsumers :
             foreach (var group in offers.GroupBy(offer => offer.AccountId))
             {
                 var account = await _accountService.GetAccountByIdAsync(group.Key);
-                
-                await _logService.LogAsync(account, FnacDartyLogType.DeleteOffer, FnacDartyLogLevel.Info,
-                    $"Product {product.Name} was deleted. Automatically deleting the offers ({group.Count()}) assigned to this product.", null, 0, product.Id, group.First().Ean);
+                var removal = await _fnacDartyManager.RemoveOffersAsync(group.Select(offer => offer.Id).ToList());
+
+                await _logService.LogAsync(account, FnacDartyLogType.DeleteOffer, FnacDartyLogLevel.Information,
+                    $"Product {product.Name} was deleted. Automatically deleting the offers ({group.Count()}) assigned to this product.", string.Join(" ", removal.Errors), 0, product.Id, group.First().Ean);
             }
         }
         catch (Exception ex)

@@ -10,7 +10,7 @@ public partial class FnacDartyManager
 
     /// <summary>
     /// Re-queues the selected orders for a fresh import pass: skipped or failed records that
-    /// have no NopCommerce order yet are deleted, so the next import picks them up again.
+    /// have no NopCommerce order yet are deleted with their lines, so the next import picks them up again.
     /// </summary>
     /// <returns>Count of orders re-queued.</returns>
     public virtual async Task<int> RetryImportAsync(IList<int> recordIds)
@@ -66,8 +66,8 @@ public partial class FnacDartyManager
             var order = await _orderService.GetOrderByIdAsync(record.OrderId);
             if (order != null)
             {
-                await ClearOrderPiiAsync(order.BillingAddressId);
-                await ClearOrderPiiAsync(order.ShippingAddressId);
+                await WipeAddressAsync(order.BillingAddressId);
+                await WipeAddressAsync(order.ShippingAddressId);
             }
 
             record.PiiDeletedOnUtc = DateTime.UtcNow;
@@ -88,7 +88,7 @@ public partial class FnacDartyManager
     public virtual async Task<FnacDartyRunResult> SyncPriceStockAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new FnacDartyRunResult();
-        if (!await e.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _fourthLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -115,7 +115,7 @@ public partial class FnacDartyManager
                     // Pick up the outcomes of earlier uploads first.
                     await ProcessBatchResultsAsync(account, null);
 
-                    await SyncAccountPriceStockAsync(account, null, Math.Max(1, settings.PriceStockPerRun), false, result);
+                    await UpdateFnacPricesAsync(account, null, Math.Max(1, settings.PriceStockPerRun), false, result);
                 }
                 catch (Exception ex)
                 {
@@ -127,7 +127,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            e.Release();
+            _fourthLock.Release();
         }
 
         return result;
@@ -152,7 +152,7 @@ public partial class FnacDartyManager
             .ToList();
 
         result.Skipped = offerIds.Count - offers.Count;
-        if (!await e.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _fourthLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
 
@@ -185,13 +185,13 @@ public partial class FnacDartyManager
                 result.Skipped += accountOffers.Count - pending.Count;
                 if (pending.Any())
                 {
-                    await SyncAccountPriceStockAsync(account, pending, pending.Count, true, result);
+                    await UpdateFnacPricesAsync(account, pending, pending.Count, true, result);
                 }
             }
         }
         finally
         {
-            e.Release();
+            _fourthLock.Release();
         }
 
         return result;
@@ -237,7 +237,8 @@ public partial class FnacDartyManager
 
     /// <summary>
     /// Queues shipments instead of calling Fnac synchronously, so the order/shipment processing flow
-    /// does not wait for the marketplace. Sending happens asynchronously later.
+    /// does not wait for the marketplace. Sending happens asynchronously later; only a tracking number
+    /// set late on lines already confirmed as shipped is sent at once.
     /// </summary>
     public virtual async Task QueueShipmentAsync(Shipment shipment)
     {
@@ -248,7 +249,7 @@ public partial class FnacDartyManager
 
         var record = await _fnacDartyOrderService.GetByOrderIdAsync(shipment.OrderId);
         if (record == null || record.ImportStatus != FnacDartyOrderImportStatus.Imported
-            || record.ShipmentStatus == FnacDartyShipmentStatus.NotToBeSent)
+            || record.ShipmentStatus == FnacDartyShipmentStatus.NotRequired)
         {
             return;
         }
@@ -265,7 +266,7 @@ public partial class FnacDartyManager
 
         await _fnacDartyOrderService.UpdateAsync(record);
 
-        await SendLateTrackingNumberAsync(shipment);
+        await AddTrackingInfoToFnacDartyOrderAsync(shipment);
     }
 
     /// <summary>Sends the pending Fnac shipments for every account (or one account).</summary>
@@ -274,7 +275,7 @@ public partial class FnacDartyManager
     public virtual async Task<FnacDartyRunResult> SendShipmentsAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new FnacDartyRunResult();
-        if (!await h.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _fifthLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -305,7 +306,7 @@ public partial class FnacDartyManager
                         result.Processed++;
                         try
                         {
-                            var (confirmed, failure) = await SendOrderShipmentsAsync(account, record);
+                            var (confirmed, failure) = await TryShipAsync(record, account);
                             if (!string.IsNullOrEmpty(failure))
                             {
                                 result.Failed++;
@@ -342,7 +343,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            h.Release();
+            _fifthLock.Release();
         }
 
         return result;
@@ -362,12 +363,12 @@ public partial class FnacDartyManager
         }
 
         var records = (await _fnacDartyOrderService.GetByIdsAsync(recordIds))
-            .Where(record => record.OrderId > 0 && record.ImportStatus == FnacDartyOrderImportStatus.Imported && record.ShipmentStatus != FnacDartyShipmentStatus.NotToBeSent)
+            .Where(record => record.OrderId > 0 && record.ImportStatus == FnacDartyOrderImportStatus.Imported && record.ShipmentStatus != FnacDartyShipmentStatus.NotRequired)
             .Take(FnacDartyDefaults.MaxRowsPerAdminRequest)
             .ToList();
 
         result.Skipped = recordIds.Count - records.Count;
-        if (!await h.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _fifthLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
 
@@ -393,7 +394,7 @@ public partial class FnacDartyManager
 
                 try
                 {
-                    var (confirmed, failure) = await SendOrderShipmentsAsync(account, record);
+                    var (confirmed, failure) = await TryShipAsync(record, account);
                     if (!string.IsNullOrEmpty(failure))
                     {
                         result.Failed++;
@@ -421,7 +422,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            h.Release();
+            _fifthLock.Release();
         }
 
         return result;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Marketplace.FnacDarty.Api;
 using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
-using MelveVo.Plugin.Marketplace.FnacDarty.Services.Catalog;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Shipping;
@@ -72,7 +71,7 @@ public partial class FnacDartyManager
         }
 
         var (response, result) = await _fnacDartyHttpClient.UpdateOrdersAsync(account, request);
-        var orderResult = result?.Orders.FirstOrDefault(item => item.FnacOrderId == fnacOrderId) ?? result?.Orders.FirstOrDefault();
+        var orderResult = result?.Orders.FirstOrDefault(item => item.OrderId == fnacOrderId) ?? result?.Orders.FirstOrDefault();
         var errors = new List<string>();
 
         if (!response.IsSuccess)
@@ -108,7 +107,7 @@ public partial class FnacDartyManager
         var refusedLineCount = request.Lines.Count - acceptedLineCount;
         var allClosedBeforeAcceptance = acceptedLineCount == 0 && info.Lines.All(line => line.State == FnacDartyDefaults.LineStateToAccept || IsClosedLineState(line.State));
         var refusalError = string.Join(" | ", refusalReasons.Values);
-        record = await SaveOrderRecordAsync(account, record, info, allClosedBeforeAcceptance ? FnacDartyOrderImportStatus.Completed : FnacDartyOrderImportStatus.Failed, 0, FnacDartyShipmentStatus.NotRequired, allClosedBeforeAcceptance ? $"All accepted lines were refused: {refusalError}" : null);
+        record = await SaveOrderRecordAsync(account, record, info, allClosedBeforeAcceptance ? FnacDartyOrderImportStatus.Completed : FnacDartyOrderImportStatus.Accepted, 0, FnacDartyShipmentStatus.NotRequired, allClosedBeforeAcceptance ? $"All accepted lines were refused: {refusalError}" : null);
         record.FnacState = orderResult.State ?? record.FnacState;
         record.AcceptedOnUtc = DateTime.UtcNow;
         await _fnacDartyOrderService.UpdateAsync(record);

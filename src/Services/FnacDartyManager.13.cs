@@ -314,7 +314,7 @@ public partial class FnacDartyManager
             await _logger.ErrorAsync($"{FnacDartyDefaults.SystemName} : échec des écouteurs après création de la commande {order.Id} ({exception.Message})", exception);
         }
 
-        await _logService.LogAsync(account, FnacDartyLogType.Import, FnacDartyLogLevel.Info,
+        await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Information,
             $"Commande {marketplaceOrderId} importée : {order.CustomOrderNumber} via {marketplaceName}, {taxedItems.Count} article(s).",
             null, order.Id, 0, marketplaceOrderId);
 

@@ -42,7 +42,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                     FnacDartyLogType.Refund,
                     FnacDartyLogLevel.Warning,
                     $"Shop order {order.CustomOrderNumber} cancelled; autonomous refund not required for Fnac order {mapping.FnacOrderId}",
-                    entityId: order.Id,
+                    orderId: order.Id,
                     fnacOrderId: mapping.FnacOrderId);
                 return;
             }
@@ -62,7 +62,8 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                 Action = FnacDartyDefaults.OrderActionRefund,
                 Lines = lines.Select(line => new OrderUpdateLine
                 {
-                    OrderLineId = OrderLineId(line),
+                    OrderDetailId = line.OrderDetailId,
+                    Action = FnacDartyDefaults.LineActionRefunded,
                     RefundReason = reason
                 }).ToList()
             };
@@ -84,7 +85,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
 
                 foreach (var line in lines)
                 {
-                    var lineResult = orderResult.Lines.FirstOrDefault(item => item.LineId == line.FnacLineId);
+                    var lineResult = orderResult.Lines.FirstOrDefault(item => item.OrderDetailId == line.OrderDetailId);
                     if (lineResult?.IsOk == true || (lineResult == null && orderResult.IsOk))
                     {
                         line.RefundedByPlugin = true;
@@ -105,10 +106,10 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                 await _logService.LogAsync(
                     account,
                     FnacDartyLogType.Refund,
-                    FnacDartyLogLevel.Info,
+                    FnacDartyLogLevel.Information,
                     $"Shop order {order.CustomOrderNumber}: lines {FormatLines(refundedLines)} refunded and released on Fnac (reason {reason})",
                     response.FormatDetails(),
-                    entityId: order.Id,
+                    orderId: order.Id,
                     fnacOrderId: mapping.FnacOrderId);
             }
 
@@ -125,7 +126,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                     FnacDartyLogLevel.Error,
                     $"Autonomous refund on order cancellation failed for Fnac order {mapping.FnacOrderId}: {issueText}",
                     response.FormatDetails(),
-                    entityId: order.Id,
+                    orderId: order.Id,
                     fnacOrderId: mapping.FnacOrderId);
             }
         }

@@ -28,7 +28,8 @@ public partial class FnacDartyManager
             .Select(item => item.OrderItemId).ToList();
 
         var lines = (await _fnacDartyOrderService.GetLinesAsync(order.Id))
-            .Where(line => !line.OrderItemCancelled && orderItemIds.Contains(line.OrderItemId)).ToList();
+            .Where(line => line.ShippedByPlugin && string.IsNullOrEmpty(line.TrackingNumber) && !IsClosedLineState(line.FnacState)
+                && orderItemIds.Contains(line.OrderItemId)).ToList();
 
         if (!lines.Any())
             return;
@@ -44,9 +45,8 @@ public partial class FnacDartyManager
             Action = FnacDartyDefaults.OrderActionUpdate,
             Lines = lines.Select(line => new OrderUpdateLine
             {
-                OrderLineId = line.FnacOrderLineId,
-                ProductRef = line.FnacProductRef,
-                Quantity = line.Quantity,
+                OrderDetailId = line.OrderDetailId,
+                Action = FnacDartyDefaults.LineActionUpdated,
                 TrackingNumber = trackingNumber,
                 TrackingCompany = carrierCode
             }).ToList()
@@ -62,7 +62,7 @@ public partial class FnacDartyManager
             foreach (var line in lines)
             {
                 var lineResult = orderResult.Lines.FirstOrDefault(r =>
-                    r.OrderLineId == line.FnacOrderLineId && r.ProductRef == line.FnacProductRef);
+                    r.OrderDetailId == line.OrderDetailId);
 
                 if (lineResult?.IsOk != true && (lineResult is not null || !orderResult.IsOk))
                     continue;
@@ -79,7 +79,7 @@ public partial class FnacDartyManager
             await AddOrderNoteAsync(order.OrderId,
                 $"Tracking number {trackingNumber} ({carrierCode}): {FormatLines(updatedLines)}");
 
-            await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Info,
+            await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Information,
                 $"Tracking number {trackingNumber} - FNAC order {order.FnacOrderId}",
                 response.FormatDetails(), order.OrderId, 0, order.FnacOrderId);
             return;

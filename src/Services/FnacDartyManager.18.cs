@@ -82,11 +82,10 @@ public partial class FnacDartyManager
                 Action = FnacDartyDefaults.OrderActionConfirmToSend,
                 Lines = shipLines.Select(item => new OrderUpdateLine
                 {
-                    OrderLineId = item.line.OrderDetailId,
-                    Quantity = item.line.Quantity,
-                    CarrierName = carrierCode,
-                    TrackingNumber = GetTrackingNumber(item.shipment),
-                    TrackingUrl = item.shipment.TrackingNumberUrl
+                    OrderDetailId = item.line.OrderDetailId,
+                    Action = FnacDartyDefaults.LineActionShipped,
+                    TrackingCompany = carrierCode,
+                    TrackingNumber = GetTrackingNumber(item.shipment)
                 }).ToList()
             };
 
@@ -123,7 +122,7 @@ public partial class FnacDartyManager
 
                 foreach (var item in shipLines)
                 {
-                    var lineResult = orderResult.Lines.FirstOrDefault(line => line.OrderLineId == item.line.OrderDetailId);
+                    var lineResult = orderResult.Lines.FirstOrDefault(line => line.OrderDetailId == item.line.OrderDetailId);
 
                     if (lineResult?.IsOk == true || (lineResult is null && orderResult.IsOk))
                     {
@@ -178,7 +177,7 @@ public partial class FnacDartyManager
         var allQtyCovered = lines.Where(line => line.OrderItemId > 0)
             .All(line => line.ShippedByPlugin || FnacDartyManager.IsShippedLineState(line.FnacState)
                       || FnacDartyManager.IsClosedLineState(line.FnacState) || FnacDartyManager.IsFulfilledByFnacDartyLineState(line.FnacState));
-        record.ShipmentStatus = allQtyCovered ? FnacDartyShipmentStatus.Shipped : FnacDartyShipmentStatus.Waiting;
+        record.ShipmentStatus = allQtyCovered ? FnacDartyShipmentStatus.Shipped : FnacDartyShipmentStatus.WaitingForShipment;
         record.ShipmentAttempts = 0;
         record.NextShipmentAttemptOnUtc = null;
 

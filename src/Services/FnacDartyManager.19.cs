@@ -9,10 +9,6 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
 public partial class FnacDartyManager
 {
     #region Fields
-    private readonly FnacDartyOfferBuilder _offerBuilder;
-    private readonly FnacDartyOfferService _offerService;
-    private readonly FnacDartyLogService _logService;
-    private readonly FnacDartyHttpClient _fnacDartyHttpClient;
     private static readonly Dictionary<int, DateTime> _currencyWarningDates = [];
     private static readonly Dictionary<int, int> _nextPriceStockOfferIds = [];
 

@@ -227,7 +227,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
             }
 
             await _logService.LogAsync(account, FnacDartyLogType.Offer,
-                errors.Any() ? FnacDartyLogLevel.Warning : FnacDartyLogLevel.Info,
+                errors.Any() ? FnacDartyLogLevel.Warning : FnacDartyLogLevel.Information,
                 $"Automatically queued {queued} product(s) for FNAC Darty offers" + (errors.Any() ? $" ({errors.Count} product(s) skipped with errors)." : string.Empty),
                 errors.Any() ? string.Join(Environment.NewLine, errors) : null);
         }

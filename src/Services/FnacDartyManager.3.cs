@@ -297,7 +297,7 @@ public partial class FnacDartyManager
     protected virtual async Task ProcessBatchResultsAsync(FnacDartyAccount account, IList<string> batchIds = null)
     {
         //concurrent results processing would process a same batch (and its notifications) multiple times
-        await b.WaitAsync();
+        await _secondLock.WaitAsync();
         try
         {
             batchIds ??= await _offerService.GetPendingBatchIdsAsync(account.Id, FnacDartyDefaults.MaxBatchChecksPerRun);
@@ -318,7 +318,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            b.Release();
+            _secondLock.Release();
         }
     }
     #endregion

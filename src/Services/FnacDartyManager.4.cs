@@ -160,7 +160,7 @@ public partial class FnacDartyManager
         if (string.IsNullOrEmpty(key))
             return (null, null);
 
-        var (product, combination) = await FindProductByKeyAsync(account, key);
+        var (product, combination) = await ResolveOfferTargetAsync(key, account);
         if (await CheckProductReferenceAsync(account, product, checkStore))
             return (product, combination);
 
@@ -170,7 +170,7 @@ public partial class FnacDartyManager
             System.Globalization.CultureInfo.InvariantCulture,
             out var combinationId))
         {
-            var (keyProduct, _) = await FindProductByKeyAsync(account, combinationMatch.Groups["key"].Value);
+            var (keyProduct, _) = await ResolveOfferTargetAsync(combinationMatch.Groups["key"].Value, account);
             if (await CheckProductReferenceAsync(account, keyProduct, checkStore))
             {
                 var productCombination = await _productAttributeService
@@ -181,5 +181,14 @@ public partial class FnacDartyManager
         }
 
         return (null, null);
+    }
+
+    /// <summary>
+    /// Checks that a product resolved from a reference can be used: it exists, is not deleted, is a simple product
+    /// and, when requested, is available in the account store
+    /// </summary>
+    protected virtual async Task<bool> CheckProductReferenceAsync(FnacDartyAccount account, Product product, bool checkStore)
+    {
+        return IsValidOrderProduct(product) && (!checkStore || await _storeMappingService.AuthorizeAsync(product, account.StoreId));
     }
 }

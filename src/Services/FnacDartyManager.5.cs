@@ -65,7 +65,7 @@ public partial class FnacDartyManager
                 }
 
                 var (product, combination) = await FindProductByReferenceAsync(account, reference,
-                    accountCatalogueLink: true);
+                    checkStore: true);
 
                 if (product == null)
                 {
@@ -218,7 +218,7 @@ public partial class FnacDartyManager
     {
         var result = new FnacDartyRunResult();
 
-        if (!await adr.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _firstLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -270,7 +270,7 @@ public partial class FnacDartyManager
 
                     var utcNow = DateTime.UtcNow;
 
-                    var due = !c.TryGetValue(account.Id, out var lastPassUtc) ||
+                    var due = !_firstTimestamps.TryGetValue(account.Id, out var lastPassUtc) ||
                         lastPassUtc < utcNow.Add(-FnacDartyDefaults.MinCataloguePassInterval);
 
                     if (due)
@@ -281,7 +281,7 @@ public partial class FnacDartyManager
 
                     if (due)
                     {
-                        c[account.Id] = utcNow;
+                        _firstTimestamps[account.Id] = utcNow;
 
                         await RunCataloguePassAsync(account);
                     }
@@ -300,7 +300,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            adr.Release();
+            _firstLock.Release();
         }
 
         return result;

@@ -30,7 +30,7 @@ public partial class FnacDartyManager
 
         foreach (var product in await _productService.GetProductsByIdsAsync(productIds.Distinct().ToArray()))
         {
-            var (offers, productErrors) = await EnqueueProductAsync(account, product, marketplaceProduct: true);
+            var (offers, productErrors) = await EnqueueProductAsync(account, product, requeue: true);
 
             queued += offers.Any() ? 1 : 0;
             errors.AddRange(productErrors);
@@ -63,7 +63,7 @@ public partial class FnacDartyManager
             return result;
         }
 
-        if (!await adr.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -117,7 +117,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            adr.Release();
+            _firstLock.Release();
         }
 
         return result;
@@ -248,7 +248,7 @@ public partial class FnacDartyManager
             .Take(FnacDartyDefaults.MaxRowsPerAdminRequest).ToList();
         result.Skipped = offerIds.Count - offers.Count;
 
-        if (!await adr.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -324,7 +324,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            adr.Release();
+            _firstLock.Release();
         }
 
         return result;

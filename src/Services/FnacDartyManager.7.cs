@@ -47,7 +47,7 @@ public partial class FnacDartyManager
     }
 
     protected virtual async Task<FnacDartyOrder> SaveOrderRecordAsync(FnacDartyAccount account, FnacDartyOrder record, OrderInfo info,
-        FnacDartyOrderImportStatus importStatus, int orderId, FnacDartyShipmentStatus shipmentStatus, string error)
+        FnacDartyOrderImportStatus importStatus, int orderId = 0, FnacDartyShipmentStatus shipmentStatus = FnacDartyShipmentStatus.NotRequired, string error = null)
     {
         var now = DateTime.UtcNow;
         // Taken before record is replaced below, so it still decides between insert and update.

@@ -62,7 +62,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                         {
                             await _orderProcessingService.CancelOrderAsync(order, true);
                             await AddOrderNoteAsync(order.Id, $"Commande annulée automatiquement : toutes les lignes sont en état '{record.FnacState}' sur Fnac.com.");
-                            await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Info, $"Commande {record.FnacOrderId} annulée (état {record.FnacState}) : commande nop-Commerce {order.CustomOrderNumber} annulée.", orderId: order.Id, fnacOrderId: record.FnacOrderId);
+                            await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Information, $"Commande {record.FnacOrderId} annulée (état {record.FnacState}) : commande nop-Commerce {order.CustomOrderNumber} annulée.", orderId: order.Id, fnacOrderId: record.FnacOrderId);
                         }
                         catch (Exception ex)
                         {
@@ -146,7 +146,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
 
             if (!string.Equals(previousState, record.FnacState, StringComparison.InvariantCultureIgnoreCase))
             {
-                await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Info, $"Commande {record.FnacOrderId} : état {record.FnacState}, commande nop-Commerce {order.CustomOrderNumber} (état {order.OrderStatus}, paiement {order.PaymentStatus}, expédition {order.ShippingStatus}).", orderId: order.Id, fnacOrderId: record.FnacOrderId);
+                await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Information, $"Commande {record.FnacOrderId} : état {record.FnacState}, commande nop-Commerce {order.CustomOrderNumber} (état {order.OrderStatus}, paiement {order.PaymentStatus}, expédition {order.ShippingStatus}).", orderId: order.Id, fnacOrderId: record.FnacOrderId);
             }
         }
     }

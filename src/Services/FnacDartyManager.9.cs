@@ -112,7 +112,7 @@ public partial class FnacDartyManager
             if (state == FnacDartyDefaults.OrderStateToShip || state == FnacDartyDefaults.OrderStateShipped
                 || state == FnacDartyDefaults.OrderStateNotReceived || state == FnacDartyDefaults.OrderStateReceived)
             {
-                record = await CreateOrderAsync(account, info, record);
+                record = await TryCreateOrderAsync(account, record, info);
                 switch (record.ImportStatus)
                 {
                     case FnacDartyOrderImportStatus.Imported:
@@ -288,7 +288,7 @@ public partial class FnacDartyManager
     {
         var result = new FnacDartyRunResult();
 
-        if (!await d.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _thirdLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -320,7 +320,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            d.Release();
+            _thirdLock.Release();
         }
 
         return result;

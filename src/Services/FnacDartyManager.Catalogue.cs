@@ -12,9 +12,9 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
 public partial class FnacDartyManager
 {
     /// <summary>
-    /// Runs one complete catalogue pass for the given account and returns the number of imported offers, entries sent and errors.
+    /// Runs one complete catalogue pass for the given account and returns the numbers of refreshed, linked, removed and unknown offers, and the error.
     /// </summary>
-    public virtual async Task<(int Imported, int Sent, int Errors, int OperationsCount, string Message)> CataloguePassAsync(int accountId)
+    public virtual async Task<(int Refreshed, int Linked, int Removed, int Unknown, string Error)> CataloguePassAsync(int accountId)
     {
         var account = await _accountService.GetAccountByIdAsync(accountId);
         if (account is null || !FnacDartyAccountService.HasCredentials(account))
@@ -24,14 +24,14 @@ public partial class FnacDartyManager
         if (!string.IsNullOrEmpty(licenseError))
             return (0, 0, 0, 0, licenseError);
 
-        if (!await adr.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
             return (0, 0, 0, 0, "An update is already running");
 
         try
         {
             await ProcessBatchResultsAsync(account);
 
-            c[account.Id] = DateTime.UtcNow;
+            _firstTimestamps[account.Id] = DateTime.UtcNow;
             return await RunCataloguePassAsync(account);
         }
         catch (Exception exception)
@@ -42,7 +42,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            adr.Release();
+            _firstLock.Release();
         }
     }
 }

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Marketplace.FnacDarty.Api;
+using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Localization;
@@ -110,9 +111,9 @@ public partial class FnacDartyManager
         var product = CreateUnpublishedProduct(FnacDartyDefaults.UnknownProductSkuPrefix + sku, name, line.Price);
         await _productService.InsertProductAsync(product);
 
-        await _logService.LogAsync(account, FnacDartyLogType.Order, FnacDartyLogLevel.Debug,
+        await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Debug,
             $"Virtual product created for SKU {line.SellerSku} / Fnac id {line.ProductFnacId}, the product {name}.",
-            productId: product.Id, reference: line.SellerSku);
+            productId: product.Id, ean: line.SellerSku);
 
         return (product, null);
     }

@@ -27,6 +27,18 @@ public partial class FnacDartyManager
         state == FnacDartyDefaults.LineStateRefunded;
 
     /// <summary>
+    /// Rounds a money amount to 2 decimals (as the offer prices are).
+    /// </summary>
+    protected static decimal RoundAmount(decimal amount) =>
+        Math.Round(amount, 2, MidpointRounding.AwayFromZero);
+
+    /// <summary>
+    /// Indicates whether a line waits for a postal address that the order export lacks.
+    /// A line alone does not carry its delivery address, so no line is reported.
+    /// </summary>
+    protected static bool TryGetPostalAddressProcessingState(OrderLineInfo line) => false;
+
+    /// <summary>
     /// Readable summary of FnacDarty lines for order notes.
     /// </summary>
     protected static string FormatLines(IEnumerable<FnacDartyOrderLine> lines) => string.Join(", ",

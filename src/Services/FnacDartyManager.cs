@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using MelveVo.Plugin.Marketplace.FnacDarty.Api;
 using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
-using MelveVo.Plugin.Marketplace.FnacDarty.Extensions;
 using MelveVo.Plugin.Marketplace.FnacDarty.Logger;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
@@ -209,8 +208,8 @@ public partial class FnacDartyManager
         return FnacDartyDefaults.RetryDelays[Math.Clamp(attempts, 1, FnacDartyDefaults.RetryDelays.Length) - 1];
     }
 
-    [GeneratedRegex(@"^(?<key>.+)-(?<combination>[0-9]+)$")]
-    private static partial Regex ParseCombinationRegex();
+    [GeneratedRegex(@"^(?<key>.+)-v(?<combinationId>[0-9]+)$")]
+    private static partial Regex VariantReferenceRegex();
 
     public static string GetMarketplaceName(FnacDartyAccount account)
     {
@@ -290,7 +289,7 @@ public partial class FnacDartyManager
         await _accountService.UpdateAccountAsync(account);
 
         var offersCount = 0;
-        var (offersResponse, offers) = await _fnacDartyHttpClient.QueryOffersAsync(account, page: 1, pageSize: 1);
+        var (offersResponse, offers) = await _fnacDartyHttpClient.QueryOffersAsync(account, page: 1, resultsCount: 1);
         if (offersResponse.IsSuccess)
             offersCount = offers.NbTotalResult;
         else

@@ -332,6 +332,50 @@ public class FnacDartyOfferService
     }
 
     /// <summary>
+    /// Gets products by identifiers.
+    /// </summary>
+    public virtual async Task<IList<Product>> GetProductsByIdsAsync(IList<int> ids)
+    {
+        if (ids is not { Count: > 0 })
+            return [];
+
+        var distinctIds = ids.Distinct().ToArray();
+        return await _productRepository.Table
+            .Where(product => distinctIds.Contains(product.Id))
+            .ToListAsync();
+    }
+
+    /// <summary>
+    /// Gets product attribute combinations by identifiers.
+    /// </summary>
+    public virtual async Task<IList<ProductAttributeCombination>> GetCombinationsByIdsAsync(IList<int> ids)
+    {
+        if (ids is not { Count: > 0 })
+            return [];
+
+        var distinctIds = ids.Distinct().ToArray();
+        return await _productAttributeCombinationRepository.Table
+            .Where(combination => distinctIds.Contains(combination.Id))
+            .ToListAsync();
+    }
+
+    /// <summary>
+    /// Gets which of the given product identifiers already have an offer for the account.
+    /// </summary>
+    public virtual async Task<IList<int>> GetOfferedProductIdsAsync(int accountId, IList<int> productIds)
+    {
+        if (productIds is not { Count: > 0 })
+            return [];
+
+        var distinctIds = productIds.Distinct().ToArray();
+        return await _offerRepository.Table
+            .Where(offer => offer.AccountId == accountId && distinctIds.Contains(offer.ProductId))
+            .Select(offer => offer.ProductId)
+            .Distinct()
+            .ToListAsync();
+    }
+
+    /// <summary>
     /// Marks failed offers in an account for another upload attempt and returns the retried count.
     /// </summary>
     public virtual async Task<int> RetryFailedOffersAsync(int accountId)

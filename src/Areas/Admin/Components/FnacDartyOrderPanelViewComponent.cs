@@ -126,7 +126,7 @@ public class FnacDartyOrderPanelViewComponent : NopViewComponent
             }).ToList(),
             CanSendShipments = (account?.UploadShipments ?? false)
                 && fnacDartyOrder.ImportStatus == FnacDartyOrderImportStatus.Imported
-                && fnacDartyOrder.ShipmentStatus != FnacDartyShipmentStatus.None
+                && fnacDartyOrder.ShipmentStatus != FnacDartyShipmentStatus.NotRequired
                 && await _permissionService.AuthorizeAsync(FnacDartyPermissionProvider.ManageFnacDartyShipments),
             LogCount = await _logService.CountByOrderAsync(fnacDartyOrder.OrderId)
         };

@@ -1,0 +1,11 @@
+// Stand-in for nopCommerce (Nop.Services.Cms): widget plugin contract.
+using Nop.Services.Plugins;
+
+namespace Nop.Services.Cms;
+
+public interface IWidgetPlugin : IPlugin
+{
+    bool HideInWidgetList { get; }
+    Task<IList<string>> GetWidgetZonesAsync();
+    Type GetWidgetViewComponent(string widgetZone);
+}
