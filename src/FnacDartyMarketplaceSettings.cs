@@ -56,9 +56,4 @@ public class FnacDartyMarketplaceSettings : ISettings
     /// Gets or sets the URL of the licence service
     /// </summary>
     public string LicenseServiceUrl { get; set; }
-
-    /// <summary>
-    /// Gets or sets the installation date of the plugin (UTC)
-    /// </summary>
-    public DateTime? InstallDateUtc { get; set; }
 }

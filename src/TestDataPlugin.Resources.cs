@@ -231,7 +231,6 @@ public partial class TestDataPlugin
         r[$"{prefix}.Account.Deleted"] = "The account has been deleted.";
 
         //model factory (no dot after the prefix)
-        r[$"{prefix}Accounts.StatusActive"] = "active";
         r[$"{prefix}Accounts.StatusInactive"] = "inactive";
         r[$"{prefix}Account.UseSandboxEnv"] = "sandbox";
         foreach (var code in FnacDartyDefaults.DeliveryModes.Keys)

@@ -178,12 +178,8 @@ public partial class TestDataPlugin : BasePlugin, IWidgetPlugin
     public override async Task InstallAsync()
     {
         //the date of the first installation starts the trial period; it stays across uninstall
-        var installDate = await GetFirstInstallDateAsync();
-        if (installDate is null)
-        {
-            installDate = DateTime.UtcNow;
-            await _settingService.SetSettingAsync(FirstInstallDateSettingKey, installDate.Value.ToString("O", CultureInfo.InvariantCulture));
-        }
+        if (await GetFirstInstallDateAsync() is null)
+            await _settingService.SetSettingAsync(FirstInstallDateSettingKey, DateTime.UtcNow.ToString("O", CultureInfo.InvariantCulture));
 
         await _settingService.SaveSettingAsync(new FnacDartyMarketplaceSettings
         {
@@ -196,8 +192,7 @@ public partial class TestDataPlugin : BasePlugin, IWidgetPlugin
             LogModeId = (int)FnacDartyLogMode.All,
             SerialNumber = string.Empty,
             StoreUrl = string.Empty,
-            LicenseServiceUrl = string.Empty,
-            InstallDateUtc = installDate
+            LicenseServiceUrl = string.Empty
         });
 
         await _localizationService.AddOrUpdateLocaleResourceAsync(GetLocaleResources()

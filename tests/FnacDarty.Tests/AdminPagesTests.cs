@@ -20,11 +20,11 @@ public class AdminPagesTests : IDisposable
 
     public void Dispose() => factory.Dispose();
 
-    private record Row(int Id, string Name, int ProductId, int StatusId, int LogTypeId, int LogLevelId, string Message);
+    private record Row(int Id, string Name, int ProductId, int StatusId, string Message);
 
     private record Grid(List<Row> Data);
 
-    private static async Task<FnacDartyAccount> AddAccountAsync(HostFactory host, string name, bool active = true) => await host.RunAsync(async services =>
+    private Task<FnacDartyAccount> AddAccountAsync(string name, bool active = true) => factory.RunAsync(async services =>
     {
         var account = new FnacDartyAccount
         {
@@ -48,7 +48,7 @@ public class AdminPagesTests : IDisposable
     [Fact]
     public async Task Account_is_listed_edited_and_deleted()
     {
-        var account = await AddAccountAsync(factory, "Listed shop");
+        var account = await AddAccountAsync("Listed shop");
         Assert.Contains(await GridAsync("/Admin/FnacDartyAccount/AccountList"), row => row.Id == account.Id && row.Name == "Listed shop");
         Assert.Contains("Listed shop", await factory.CreateClient().GetStringAsync($"/Admin/FnacDartyAccount/Edit/{account.Id}"));
 
@@ -99,7 +99,7 @@ public class AdminPagesTests : IDisposable
     [Fact]
     public async Task Added_products_are_queued_pending_and_a_product_without_ean_is_not()
     {
-        var account = await AddAccountAsync(factory, "Offer shop");
+        var account = await AddAccountAsync("Offer shop");
 
         var response = await factory.PostFormAsync("/Admin/FnacDartyOffer/AddProducts", ("AccountId", account.Id.ToString()),
             ("SelectedProductIds", "1"), ("SelectedProductIds", "2"), ("SelectedProductIds", "4"));
@@ -114,7 +114,7 @@ public class AdminPagesTests : IDisposable
     [Fact]
     public async Task Log_search_returns_only_the_records_of_the_chosen_type_and_level()
     {
-        var account = await AddAccountAsync(factory, "Log shop");
+        var account = await AddAccountAsync("Log shop");
         await factory.RunAsync(async services =>
         {
             var logService = services.GetRequiredService<FnacDartyLogService>();
@@ -136,7 +136,7 @@ public class AdminPagesTests : IDisposable
         var client = factory.CreateClient();
         const string productPanel = "id=\"fnacdarty-product-panel\"", orderPanel = "id=\"fnacdarty-order-panel\"";
 
-        var account = await AddAccountAsync(factory, "Inactive shop", active: false);
+        var account = await AddAccountAsync("Panel shop", active: false);
         Assert.DoesNotContain(productPanel, await client.GetStringAsync("/Admin/Product/Edit/1"));
 
         await factory.RunAsync(async services =>
@@ -151,7 +151,7 @@ public class AdminPagesTests : IDisposable
 
         var productPage = await client.GetStringAsync("/Admin/Product/Edit/1");
         Assert.Contains(productPanel, productPage);
-        Assert.Contains("Inactive shop", productPage);
+        Assert.Contains("Panel shop", productPage);
         var orderPage = await client.GetStringAsync("/Admin/Order/Edit/1");
         Assert.Contains(orderPanel, orderPage);
         Assert.Contains("FNAC-ORDER-1", orderPage);

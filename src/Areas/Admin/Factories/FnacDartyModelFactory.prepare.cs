@@ -27,7 +27,7 @@ public partial class FnacDartyModelFactory
         if (!accounts.Any(account => account.Id == accountId))
             accountId = accounts.FirstOrDefault(account => account.Active)?.Id ?? accounts.FirstOrDefault()?.Id ?? 0;
 
-        var activeLabel = await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}Accounts.StatusActive");
+        var inactiveLabel = await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}Accounts.StatusInactive");
         var sandboxLabel = await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}Account.UseSandboxEnv");
 
         foreach (var account in accounts)
@@ -36,7 +36,7 @@ public partial class FnacDartyModelFactory
             if (account.UseSandbox)
                 text += " - " + sandboxLabel;
             if (!account.Active)
-                text += " - " + activeLabel;
+                text += " - " + inactiveLabel;
 
             items.Add(new SelectListItem(text, account.Id.ToString(), account.Id == accountId));
         }
