@@ -13,9 +13,7 @@ public abstract class BaseEntity
 
 public class NopException : Exception
 {
-    public NopException() { }
     public NopException(string message) : base(message) { }
-    public NopException(string message, Exception innerException) : base(message, innerException) { }
 }
 
 public static partial class CommonHelper
@@ -63,8 +61,6 @@ public interface IPagedList<T> : IList<T>
     int PageSize { get; }
     int TotalCount { get; }
     int TotalPages { get; }
-    bool HasPreviousPage { get; }
-    bool HasNextPage { get; }
 }
 
 /// <summary>One page of a list, with the total count of the whole list</summary>
@@ -85,8 +81,6 @@ public class PagedList<T> : List<T>, IPagedList<T>
     public int PageSize { get; }
     public int TotalCount { get; }
     public int TotalPages { get; }
-    public bool HasPreviousPage => PageIndex > 0;
-    public bool HasNextPage => PageIndex + 1 < TotalPages;
 }
 
 public interface IWorkContext

@@ -10,13 +10,11 @@ public interface INopStartup
 {
     void ConfigureServices(IServiceCollection services, IConfiguration configuration);
     void Configure(IApplicationBuilder application);
-    int Order { get; }
 }
 
 public interface IEngine
 {
     T Resolve<T>() where T : class;
-    object Resolve(Type type);
 }
 
 /// <summary>Engine resolving from the host's service provider (inside the current request when there is one)</summary>
@@ -40,7 +38,6 @@ public static class EngineContext
     public static IEngine Current { get; private set; }
 
     public static IEngine Create(IServiceProvider serviceProvider) => Current = new ServiceProviderEngine(serviceProvider);
-    public static void Replace(IEngine engine) => Current = engine;
 }
 
 public interface INopFileProvider
@@ -51,8 +48,6 @@ public interface INopFileProvider
 /// <summary>Maps "~/x" paths under the content root</summary>
 public class NopFileProvider(string rootPath) : INopFileProvider
 {
-    public NopFileProvider(IWebHostEnvironment environment) : this(environment.ContentRootPath) { }
-
     public string MapPath(string path)
     {
         path = (path ?? string.Empty).Replace("~/", string.Empty).TrimStart('/', '\\').Replace('/', Path.DirectorySeparatorChar);

@@ -9,13 +9,10 @@ public interface IRepository<TEntity> where TEntity : BaseEntity
     IQueryable<TEntity> Table { get; }
     Task<TEntity> GetByIdAsync(int? id);
     Task<IList<TEntity>> GetByIdsAsync(IList<int> ids);
-    Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null);
     Task InsertAsync(TEntity entity);
-    Task InsertAsync(IList<TEntity> entities);
     Task UpdateAsync(TEntity entity);
     Task UpdateAsync(IList<TEntity> entities);
     Task DeleteAsync(TEntity entity);
-    Task DeleteAsync(IList<TEntity> entities);
     Task<int> DeleteAsync(Expression<Func<TEntity, bool>> predicate);
 }
 
@@ -63,9 +60,6 @@ public class EntityRepository<TEntity>(MemoryDataStore store) : IRepository<TEnt
 
     public Task<IList<TEntity>> GetByIdsAsync(IList<int> ids) =>
         Task.FromResult<IList<TEntity>>(Table.Where(entity => ids.Contains(entity.Id)).ToList());
-
-    public Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null) =>
-        Task.FromResult<IList<TEntity>>((func == null ? Table : func(Table)).ToList());
 
     public Task InsertAsync(TEntity entity) => InsertAsync(new List<TEntity> { entity });
 
@@ -123,16 +117,11 @@ public static class AsyncQueryableExtensions
 {
     public static Task<List<T>> ToListAsync<T>(this IQueryable<T> source) => Task.FromResult(source.ToList());
 
-    public static Task<T[]> ToArrayAsync<T>(this IQueryable<T> source) => Task.FromResult(source.ToArray());
-
     public static Task<T> FirstOrDefaultAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate = null) =>
         Task.FromResult(predicate == null ? source.FirstOrDefault() : source.FirstOrDefault(predicate));
 
     public static Task<bool> AnyAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate = null) =>
         Task.FromResult(predicate == null ? source.Any() : source.Any(predicate));
-
-    public static Task<int> CountAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate = null) =>
-        Task.FromResult(predicate == null ? source.Count() : source.Count(predicate));
 
     public static Task<IPagedList<T>> ToPagedListAsync<T>(this IQueryable<T> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false)
     {

@@ -3,6 +3,4 @@ namespace Nop.Data.Mapping;
 
 public interface INameCompatibility
 {
-    Dictionary<Type, string> TableNames { get; }
-    Dictionary<(Type, string), string> ColumnName { get; }
 }

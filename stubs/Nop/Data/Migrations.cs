@@ -4,7 +4,7 @@ using FluentMigrator;
 
 namespace Nop.Data.Migrations;
 
-public enum MigrationProcessType { NoMatter, Installation, Update, NoDependencies }
+public enum MigrationProcessType { NoMatter, Installation }
 
 public class NopMigrationAttribute : MigrationAttribute
 {
@@ -14,10 +14,7 @@ public class NopMigrationAttribute : MigrationAttribute
     public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess)
         : base(ToVersion(dateTime), description)
     {
-        TargetMigrationProcess = targetMigrationProcess;
     }
-
-    public MigrationProcessType TargetMigrationProcess { get; }
 
     /// <summary>Turns "yyyy/MM/dd HH:mm:ss:fffffff" (or a shorter date) into its ticks</summary>
     public static long ToVersion(string dateTime)

@@ -14,7 +14,6 @@ public interface IProductService
     Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
     Task<Product> GetProductBySkuAsync(string sku);
     Task InsertProductAsync(Product product);
-    Task UpdateProductAsync(Product product);
     Task DeleteProductAsync(Product product);
     Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
     Task AdjustInventoryAsync(Product product, int quantityToChange, string attributesXml = "", string message = "");
@@ -34,8 +33,6 @@ public class ProductService(IRepository<Product> productRepository, IRepository<
             : productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim()));
 
     public Task InsertProductAsync(Product product) => productRepository.InsertAsync(product);
-
-    public Task UpdateProductAsync(Product product) => productRepository.UpdateAsync(product);
 
     public async Task DeleteProductAsync(Product product)
     {
@@ -88,7 +85,6 @@ public interface IProductAttributeService
     Task<IList<ProductAttributeCombination>> GetAllProductAttributeCombinationsAsync(int productId);
     Task<ProductAttributeCombination> GetProductAttributeCombinationByIdAsync(int productAttributeCombinationId);
     Task<ProductAttributeCombination> GetProductAttributeCombinationBySkuAsync(string sku);
-    Task InsertProductAttributeCombinationAsync(ProductAttributeCombination combination);
 }
 
 public class ProductAttributeService(IRepository<ProductAttributeCombination> combinationRepository) : IProductAttributeService
@@ -101,8 +97,6 @@ public class ProductAttributeService(IRepository<ProductAttributeCombination> co
 
     public Task<ProductAttributeCombination> GetProductAttributeCombinationBySkuAsync(string sku) =>
         Task.FromResult(string.IsNullOrWhiteSpace(sku) ? null : combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim()));
-
-    public Task InsertProductAttributeCombinationAsync(ProductAttributeCombination combination) => combinationRepository.InsertAsync(combination);
 }
 
 /// <summary>Attribute XML is not modelled here: no attribute values, so no price adjustment</summary>

@@ -6,7 +6,6 @@ namespace Nop.Services.Customers;
 
 public interface ICustomerService
 {
-    Task<Customer> GetCustomerByIdAsync(int customerId);
     Task<Customer> GetCustomerByEmailAsync(string email);
     Task InsertCustomerAsync(Customer customer);
     Task UpdateCustomerAsync(Customer customer);
@@ -22,8 +21,6 @@ public interface ICustomerService
 public class CustomerService(IRepository<Customer> customerRepository, IRepository<CustomerRole> roleRepository,
     IRepository<CustomerCustomerRoleMapping> mappingRepository, IRepository<CustomerPassword> passwordRepository) : ICustomerService
 {
-    public Task<Customer> GetCustomerByIdAsync(int customerId) => customerRepository.GetByIdAsync(customerId);
-
     public Task<Customer> GetCustomerByEmailAsync(string email) =>
         Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : customerRepository.Table.OrderBy(c => c.Id)
             .FirstOrDefault(c => string.Equals(c.Email, email.Trim(), StringComparison.OrdinalIgnoreCase)));

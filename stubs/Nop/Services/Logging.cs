@@ -6,8 +6,6 @@ namespace Nop.Services.Logging;
 
 public interface ILogger
 {
-    Task InformationAsync(string message, Exception exception = null);
-    Task WarningAsync(string message, Exception exception = null);
     Task ErrorAsync(string message, Exception exception = null);
 }
 
@@ -18,7 +16,5 @@ public class DefaultLogger(IRepository<NopLogEntry> logRepository) : ILogger
         Level = level, ShortMessage = message, FullMessage = exception?.ToString(), CreatedOnUtc = DateTime.UtcNow
     });
 
-    public Task InformationAsync(string message, Exception exception = null) => InsertAsync("Information", message, exception);
-    public Task WarningAsync(string message, Exception exception = null) => InsertAsync("Warning", message, exception);
     public Task ErrorAsync(string message, Exception exception = null) => InsertAsync("Error", message, exception);
 }

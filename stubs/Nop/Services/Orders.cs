@@ -12,7 +12,6 @@ public interface IOrderService
     Task<IPagedList<Order>> SearchOrdersAsync(int pageIndex = 0, int pageSize = int.MaxValue);
     Task InsertOrderAsync(Order order);
     Task UpdateOrderAsync(Order order);
-    Task<OrderItem> GetOrderItemByIdAsync(int orderItemId);
     Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
     Task InsertOrderItemAsync(OrderItem orderItem);
     Task InsertOrderNoteAsync(OrderNote orderNote);
@@ -28,7 +27,6 @@ public class OrderService(IRepository<Order> orderRepository, IRepository<OrderI
 
     public Task InsertOrderAsync(Order order) => orderRepository.InsertAsync(order);
     public Task UpdateOrderAsync(Order order) => orderRepository.UpdateAsync(order);
-    public Task<OrderItem> GetOrderItemByIdAsync(int orderItemId) => orderItemRepository.GetByIdAsync(orderItemId);
 
     public Task<IList<OrderItem>> GetOrderItemsAsync(int orderId) =>
         Task.FromResult<IList<OrderItem>>(orderItemRepository.Table.Where(i => i.OrderId == orderId).OrderBy(i => i.Id).ToList());

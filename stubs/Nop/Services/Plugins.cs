@@ -7,12 +7,10 @@ namespace Nop.Services.Plugins;
 
 public interface IPlugin
 {
-    PluginDescriptor PluginDescriptor { get; set; }
     string GetConfigurationPageUrl();
     Task InstallAsync();
     Task UninstallAsync();
     Task UpdateAsync(string currentVersion, string targetVersion);
-    Task PreparePluginToUninstallAsync();
 }
 
 public abstract class BasePlugin : IPlugin
@@ -22,7 +20,6 @@ public abstract class BasePlugin : IPlugin
     public virtual Task InstallAsync() => Task.CompletedTask;
     public virtual Task UninstallAsync() => Task.CompletedTask;
     public virtual Task UpdateAsync(string currentVersion, string targetVersion) => Task.CompletedTask;
-    public virtual Task PreparePluginToUninstallAsync() => Task.CompletedTask;
 }
 
 public class PluginDescriptor
@@ -58,8 +55,6 @@ public class PluginService : IPluginService
     protected readonly ConcurrentDictionary<string, PluginDescriptor> _descriptors = new(StringComparer.OrdinalIgnoreCase);
 
     public void Register(PluginDescriptor descriptor) => _descriptors[descriptor.SystemName] = descriptor;
-
-    public IList<PluginDescriptor> GetAll() => _descriptors.Values.OrderBy(d => d.DisplayOrder).ToList();
 
     public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName) where TPlugin : class, IPlugin
     {

@@ -11,7 +11,6 @@ public interface IScheduleTask
 
 public interface IScheduleTaskService
 {
-    Task<ScheduleTask> GetTaskByIdAsync(int taskId);
     Task<ScheduleTask> GetTaskByTypeAsync(string type);
     Task<IList<ScheduleTask>> GetAllTasksAsync(bool showHidden = false);
     Task InsertTaskAsync(ScheduleTask task);
@@ -21,8 +20,6 @@ public interface IScheduleTaskService
 
 public class ScheduleTaskService(IRepository<ScheduleTask> taskRepository) : IScheduleTaskService
 {
-    public Task<ScheduleTask> GetTaskByIdAsync(int taskId) => taskRepository.GetByIdAsync(taskId);
-
     public Task<ScheduleTask> GetTaskByTypeAsync(string type) =>
         Task.FromResult(string.IsNullOrWhiteSpace(type) ? null
             : taskRepository.Table.OrderByDescending(t => t.Id).FirstOrDefault(t => string.Equals(t.Type, type.Trim(), StringComparison.OrdinalIgnoreCase)));

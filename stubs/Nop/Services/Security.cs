@@ -72,7 +72,6 @@ public interface IEncryptionService
     string CreateSaltKey(int size);
     string CreatePasswordHash(string password, string saltkey, string passwordFormat);
     string EncryptText(string plainText, string encryptionPrivateKey = "");
-    string DecryptText(string cipherText, string encryptionPrivateKey = "");
 }
 
 /// <summary>Salted hash for passwords; "encryption" is base64 (this stand-in keeps no secret key)</summary>
@@ -95,7 +94,4 @@ public class EncryptionService : IEncryptionService
 
     public string EncryptText(string plainText, string encryptionPrivateKey = "") =>
         string.IsNullOrEmpty(plainText) ? plainText : Convert.ToBase64String(Encoding.UTF8.GetBytes(plainText));
-
-    public string DecryptText(string cipherText, string encryptionPrivateKey = "") =>
-        string.IsNullOrEmpty(cipherText) ? cipherText : Encoding.UTF8.GetString(Convert.FromBase64String(cipherText));
 }

@@ -23,7 +23,6 @@ public interface IStoreMappingService
 {
     Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity;
     Task<bool> AuthorizeAsync<TEntity>(TEntity entity, int storeId) where TEntity : BaseEntity;
-    Task InsertStoreMappingAsync<TEntity>(TEntity entity, int storeId) where TEntity : BaseEntity;
 }
 
 /// <summary>An entity without mappings is in every store; with mappings, only in the mapped stores</summary>
@@ -41,7 +40,4 @@ public class StoreMappingService(IRepository<StoreMapping> mappingRepository) : 
 
     public async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, int storeId) where TEntity : BaseEntity =>
         entity != null && (await ApplyStoreMapping(new[] { entity }.AsQueryable(), storeId)).Any();
-
-    public Task InsertStoreMappingAsync<TEntity>(TEntity entity, int storeId) where TEntity : BaseEntity =>
-        mappingRepository.InsertAsync(new StoreMapping { EntityName = typeof(TEntity).Name, EntityId = entity.Id, StoreId = storeId });
 }

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Models;
 
 namespace Nop.Web.Areas.Admin.Models.Common;
 
-public enum SystemWarningLevel { Pass, Recommendation, CopyrightRemovalKey, Warning, Fail }
+public enum SystemWarningLevel { Pass, CopyrightRemovalKey }
 
 public record SystemWarningModel : BaseNopModel
 {
@@ -14,7 +14,5 @@ public record SystemWarningModel : BaseNopModel
 
 public class SystemWarningCreatedEvent(IList<SystemWarningModel> systemWarnings)
 {
-    public SystemWarningCreatedEvent() : this(new List<SystemWarningModel>()) { }
-
     public IList<SystemWarningModel> SystemWarnings { get; } = systemWarnings;
 }

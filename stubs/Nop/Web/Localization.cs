@@ -6,8 +6,7 @@ namespace Nop.Web.Framework.Localization;
 public delegate LocalizedString Localizer(string text, params object[] args);
 
 /// <summary>A localized text, written to the page as is</summary>
-public class LocalizedString(string localized, string textKey = null) : HtmlString(localized)
+public class LocalizedString(string localized) : HtmlString(localized)
 {
     public string Text { get; } = localized;
-    public string TextKey { get; } = textKey;
 }

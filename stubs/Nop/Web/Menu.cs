@@ -24,9 +24,6 @@ public class AdminMenuItem
     /// <summary>Inserts a child right after the child with that system name (at the end when absent)</summary>
     public void InsertAfter(string itemSystemName, AdminMenuItem newItem) => Insert(itemSystemName, newItem, 1);
 
-    /// <summary>Inserts a child right before the child with that system name (at the end when absent)</summary>
-    public void InsertBefore(string itemSystemName, AdminMenuItem newItem) => Insert(itemSystemName, newItem, 0);
-
     protected void Insert(string itemSystemName, AdminMenuItem newItem, int offset)
     {
         ArgumentNullException.ThrowIfNull(newItem);

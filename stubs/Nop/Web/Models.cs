@@ -16,7 +16,6 @@ public record BaseSearchModel : BaseNopModel
     public int Length { get; set; }
     public int Page { get; set; } = 1;
     public int PageSize { get; set; } = 15;
-    public string AvailablePageSizes { get; set; }
 
     /// <summary>Zero-based page asked for</summary>
     public int PageIndex => Length > 0 ? Start / Length : Math.Max(Page - 1, 0);
@@ -24,11 +23,10 @@ public record BaseSearchModel : BaseNopModel
     /// <summary>Rows per page asked for</summary>
     public int EffectivePageSize => Length > 0 ? Length : Math.Max(PageSize, 1);
 
-    public void SetGridPageSize(int pageSize = 15, string availablePageSizes = "15, 30, 50, 100")
+    public void SetGridPageSize(int pageSize = 15)
     {
         Page = 1;
         PageSize = Length = pageSize;
-        AvailablePageSizes = availablePageSizes;
     }
 }
 

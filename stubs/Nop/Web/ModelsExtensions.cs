@@ -19,11 +19,6 @@ public static class ModelExtensions
         return Fill(listModel, searchModel, objectList, data);
     }
 
-    public static Task<TListModel> PrepareToGridAsync<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
-        IPagedList<TObject> objectList, Func<IEnumerable<TModel>> dataFillFunction)
-        where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel =>
-        Task.FromResult(Fill(listModel, searchModel, objectList, dataFillFunction().ToList()));
-
     private static TListModel Fill<TListModel, TModel, TObject>(TListModel listModel, BaseSearchModel searchModel, IPagedList<TObject> objectList, List<TModel> data)
         where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
     {

@@ -15,6 +15,6 @@ public abstract class NopRazorPage<TModel> : RazorPage<TModel>
     {
         var localizationService = Context.RequestServices.GetRequiredService<ILocalizationService>();
         var value = localizationService.GetResourceAsync(text).GetAwaiter().GetResult();
-        return new LocalizedString(args is { Length: > 0 } ? string.Format(value, args) : value, text);
+        return new LocalizedString(args is { Length: > 0 } ? string.Format(value, args) : value);
     };
 }

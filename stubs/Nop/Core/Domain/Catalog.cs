@@ -1,9 +1,9 @@
 // Stand-in for nopCommerce (Nop.Core.Domain.Catalog): catalog entities and enums.
 namespace Nop.Core.Domain.Catalog;
 
-public enum ProductType { SimpleProduct = 5, GroupedProduct = 10 }
+public enum ProductType { SimpleProduct = 5 }
 public enum ManageInventoryMethod { DontManageStock = 0, ManageStock = 1, ManageStockByAttributes = 2 }
-public enum LowStockActivity { Nothing = 0, DisableBuyButton = 1, Unpublish = 2 }
+public enum LowStockActivity { Nothing = 0, DisableBuyButton = 1 }
 
 public class Product : BaseEntity
 {
@@ -31,7 +31,6 @@ public class Product : BaseEntity
     public LowStockActivity LowStockActivity { get => (LowStockActivity)LowStockActivityId; set => LowStockActivityId = (int)value; }
     public DateTime? AvailableStartDateTimeUtc { get; set; }
     public DateTime? AvailableEndDateTimeUtc { get; set; }
-    public bool LimitedToStores { get; set; }
     public DateTime CreatedOnUtc { get; set; }
     public DateTime UpdatedOnUtc { get; set; }
 }
@@ -49,7 +48,6 @@ public class ProductAttributeCombination : BaseEntity
 
 public class ProductAttributeValue : BaseEntity
 {
-    public string Name { get; set; }
     public decimal PriceAdjustment { get; set; }
     public bool PriceAdjustmentUsePercentage { get; set; }
 }

@@ -7,11 +7,7 @@ public class Shipment : BaseEntity
 {
     public int OrderId { get; set; }
     public string TrackingNumber { get; set; }
-    public string TrackingNumberUrl { get; set; }
-    public decimal? TotalWeight { get; set; }
     public DateTime? ShippedDateUtc { get; set; }
-    public DateTime? DeliveryDateUtc { get; set; }
-    public string AdminComment { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 }
 
@@ -20,7 +16,6 @@ public class ShipmentItem : BaseEntity
     public int ShipmentId { get; set; }
     public int OrderItemId { get; set; }
     public int Quantity { get; set; }
-    public int WarehouseId { get; set; }
 }
 
 public class ShipmentSentEvent(Shipment shipment) { public Shipment Shipment { get; } = shipment; }
