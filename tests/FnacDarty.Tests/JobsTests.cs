@@ -1,8 +1,10 @@
+using MelveVo.Plugin.Marketplace.FnacDarty;
 using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
 using MelveVo.Plugin.Marketplace.FnacDarty.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Logging;
 using Nop.Data;
+using Nop.Services.Orders;
 
 namespace FnacDarty.Tests;
 
@@ -13,7 +15,7 @@ public class JobsTests
 {
     private static Task<FnacDartyAccount> AddAccountAsync(HostFactory factory) => factory.RunAsync(async services =>
     {
-        var account = new FnacDartyAccount { Name = "Fnac", Active = true, StoreId = 1, PartnerId = "p", ShopId = "s", ApiKey = "k", UploadShipments = true };
+        var account = new FnacDartyAccount { Name = "Fnac", Active = true, StoreId = 1, PartnerId = "p", ShopId = "s", ApiKey = "k", UploadShipments = true, CreatedOnUtc = DateTime.UtcNow };
         await services.GetRequiredService<FnacDartyAccountService>().InsertAccountAsync(account);
         return account;
     });
@@ -106,6 +108,66 @@ public class JobsTests
             var error = Assert.Single(services.GetRequiredService<IRepository<NopLogEntry>>().Table);
             Assert.Contains("deleted product 4", error.ShortMessage);
             Assert.Contains(nameof(FnacDartyHttpClient.UpdateOffersAsync), error.FullMessage);
+        });
+    }
+
+    [Fact]
+    public async Task Import_run_reaches_the_marketplace_request_for_each_importing_account()
+    {
+        using var factory = new HostFactory();
+        var importing = await AddAccountAsync(factory);
+        var notImporting = await AddAccountAsync(factory);
+        await factory.RunAsync(services =>
+        {
+            importing.ImportOrders = true;
+            return services.GetRequiredService<FnacDartyAccountService>().UpdateAccountAsync(importing);
+        });
+
+        await factory.PostFormAsync("/Admin/FnacDartyConfiguration/RunTask", ("runButtonName", "ImportOrders"));
+
+        //the run stops at the authentication request, whose element name is a hidden string
+        var errors = await factory.RunAsync(services => services.GetRequiredService<FnacDartyLogService>()
+            .SearchLogsAsync(logTypeId: (int)FnacDartyLogType.OrderImport, logLevelId: (int)FnacDartyLogLevel.Error));
+        var error = Assert.Single(errors);
+        Assert.Equal(importing.Id, error.AccountId);
+        Assert.Contains(nameof(FnacDartyHttpClient.AuthenticateAsync), error.Details);
+    }
+
+    [Fact]
+    public async Task Cancelling_an_imported_order_refunds_it_or_leaves_the_refund_to_the_seller()
+    {
+        using var factory = new HostFactory();
+        var refunding = await AddAccountAsync(factory);
+        var manual = await AddAccountAsync(factory);
+        await factory.RunAsync(services =>
+        {
+            refunding.RefundOnCancel = true;
+            return services.GetRequiredService<FnacDartyAccountService>().UpdateAccountAsync(refunding);
+        });
+        foreach (var (account, orderId) in new[] { (refunding, 1), (manual, 2) })
+        {
+            var record = await AddRecordAsync(factory, new FnacDartyOrder
+            {
+                AccountId = account.Id, FnacOrderId = "F" + orderId, OrderId = orderId, ImportStatus = FnacDartyOrderImportStatus.Imported,
+                ShipmentStatus = FnacDartyShipmentStatus.WaitingForShipment
+            });
+            await factory.RunAsync(services => services.GetRequiredService<FnacDartyOrderService>().InsertLineAsync(new FnacDartyOrderLine
+            {
+                FnacDartyOrderId = record.Id, OrderDetailId = 1, OrderItemId = orderId, FnacState = FnacDartyDefaults.LineStateToShip
+            }));
+            await factory.PostFormAsync($"/Admin/Order/Cancel/{orderId}");
+            Assert.Equal(FnacDartyShipmentStatus.NotRequired, (await GetRecordAsync(factory, record.Id)).ShipmentStatus);
+        }
+
+        await factory.RunAsync(async services =>
+        {
+            var notes = await services.GetRequiredService<IOrderService>().GetOrderNotesByOrderIdAsync(2);
+            Assert.Contains(notes, note => note.Note.Contains("refunded by the seller on the Fnac backoffice"));
+
+            //the refund stops at the marketplace request, whose element names are hidden strings
+            var error = Assert.Single(services.GetRequiredService<IRepository<NopLogEntry>>().Table);
+            Assert.Contains("refunding order 1", error.ShortMessage);
+            Assert.Contains(nameof(FnacDartyHttpClient.UpdateOrdersAsync), error.FullMessage);
         });
     }
 }
