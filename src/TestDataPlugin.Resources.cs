@@ -219,8 +219,8 @@ public partial class TestDataPlugin
         #region Keys built on FnacDartyDefaults.ResourcePrefix (as the callers build them)
 
         //account controller (with a dot after the prefix)
-        foreach (var state in FnacDartyDefaults.ProductStates.Keys)
-            r[$"{prefix}.ProductState.{state}"] = $"Product state {state}";
+        foreach (var (state, label) in FnacDartyDefaults.ProductStates)
+            r[$"{prefix}.ProductState.{state}"] = string.IsNullOrEmpty(label) ? $"Product state {state}" : label;
         foreach (var reason in FnacDartyDefaults.RefundReasons)
             r[$"{prefix}.RefundReason.{reason}"] = string.IsNullOrEmpty(reason) ? "Refund reason" : reason;
         r[$"{prefix}.AccountEdit.ConnectionFailed"] = "The connection test failed: {0}";
@@ -233,8 +233,8 @@ public partial class TestDataPlugin
         //model factory (no dot after the prefix)
         r[$"{prefix}Accounts.StatusInactive"] = "inactive";
         r[$"{prefix}Account.UseSandboxEnv"] = "sandbox";
-        foreach (var code in FnacDartyDefaults.DeliveryModes.Keys)
-            r[$"{prefix}DeliveryMode.{code}"] = $"Delivery mode {code}";
+        foreach (var (code, label) in FnacDartyDefaults.DeliveryModes)
+            r[$"{prefix}DeliveryMode.{code}"] = string.IsNullOrEmpty(label) ? $"Delivery mode {code}" : label;
         r[$"{prefix}StatusPage.RunBusy"] = "A run is already in progress; try again in a moment.";
 
         //admin menu (no dot after the prefix)
