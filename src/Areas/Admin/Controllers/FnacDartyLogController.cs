@@ -150,12 +150,8 @@ public class FnacDartyLogController : BaseAdminController
         foreach (var item in searchModel.AvailableAccounts)
             item.Selected = item.Value == searchModel.AccountId.ToString();
 
-        searchModel.AvailableLogTypes.Add(new SelectListItem(all, "0"));
-        foreach (var item in await FnacDartyLogType.General.ToSelectListAsync(false))
-            searchModel.AvailableLogTypes.Add(new SelectListItem(item.Text, item.Value, item.Value == searchModel.LogTypeId.ToString()));
-        searchModel.AvailableLogLevels.Add(new SelectListItem(all, "0"));
-        foreach (var item in await FnacDartyLogLevel.Debug.ToSelectListAsync(false))
-            searchModel.AvailableLogLevels.Add(new SelectListItem(item.Text, item.Value, item.Value == searchModel.LogLevelId.ToString()));
+        await _modelFactory.PrepareEnumFilterAsync<FnacDartyLogType>(searchModel.AvailableLogTypes, searchModel.LogTypeId);
+        await _modelFactory.PrepareEnumFilterAsync<FnacDartyLogLevel>(searchModel.AvailableLogLevels, searchModel.LogLevelId);
 
         var (logs, models) = await SearchLogsAsync(searchModel, pageIndex, GridPageSize);
         ViewBag.Logs = logs;

@@ -141,9 +141,7 @@ public class FnacDartyOfferController : BaseAdminController
         searchModel.SetGridPageSize();
         searchModel.AccountId = await _modelFactory.PrepareAccountsAsync(searchModel.AvailableAccounts, searchModel.AccountId);
 
-        searchModel.AvailableStatuses.Add(new SelectListItem(await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}.Common.All"), "0"));
-        foreach (var item in await FnacDartyOfferStatus.Pending.ToSelectListAsync(false))
-            searchModel.AvailableStatuses.Add(new SelectListItem(item.Text, item.Value, item.Value == searchModel.StatusId.ToString()));
+        await _modelFactory.PrepareEnumFilterAsync<FnacDartyOfferStatus>(searchModel.AvailableStatuses, searchModel.StatusId);
         await PrepareCategoriesAsync(searchModel.AvailableCategories, searchModel.CategoryId);
 
         var (offers, models) = await SearchOffersAsync(searchModel, pageIndex, GridPageSize);

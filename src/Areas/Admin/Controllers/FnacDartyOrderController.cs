@@ -185,12 +185,8 @@ public class FnacDartyOrderController : BaseAdminController
         foreach (var item in searchModel.AvailableAccounts)
             item.Selected = item.Value == searchModel.AccountId.ToString();
 
-        searchModel.AvailableImportStatuses.Add(new SelectListItem(all, "0"));
-        foreach (var item in await FnacDartyOrderImportStatus.Imported.ToSelectListAsync(false))
-            searchModel.AvailableImportStatuses.Add(new SelectListItem(item.Text, item.Value, item.Value == searchModel.ImportStatusId.ToString()));
-        searchModel.AvailableShipmentStatuses.Add(new SelectListItem(all, "0"));
-        foreach (var item in await FnacDartyShipmentStatus.Pending.ToSelectListAsync(false))
-            searchModel.AvailableShipmentStatuses.Add(new SelectListItem(item.Text, item.Value, item.Value == searchModel.ShipmentStatusId.ToString()));
+        await _modelFactory.PrepareEnumFilterAsync<FnacDartyOrderImportStatus>(searchModel.AvailableImportStatuses, searchModel.ImportStatusId);
+        await _modelFactory.PrepareEnumFilterAsync<FnacDartyShipmentStatus>(searchModel.AvailableShipmentStatuses, searchModel.ShipmentStatusId);
 
         var (records, models) = await SearchOrdersAsync(searchModel, pageIndex, GridPageSize);
         ViewBag.Records = records;

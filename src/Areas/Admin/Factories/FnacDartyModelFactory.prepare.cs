@@ -4,6 +4,7 @@ using MelveVo.Plugin.Marketplace.FnacDarty.Areas.Admin.Models;
 using MelveVo.Plugin.Marketplace.FnacDarty.Services;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core.Domain.Catalog;
+using Nop.Services;
 
 namespace MelveVo.Plugin.Marketplace.FnacDarty.Areas.Admin.Factories;
 
@@ -42,6 +43,19 @@ public partial class FnacDartyModelFactory
         }
 
         return accountId;
+    }
+
+    /// <summary>
+    /// Prepare the select items of an enum search filter, with an "all" item first
+    /// </summary>
+    /// <typeparam name="TEnum">Enum type</typeparam>
+    /// <param name="items">Select items to populate</param>
+    /// <param name="selectedId">Currently selected value; 0 for all</param>
+    public virtual async Task PrepareEnumFilterAsync<TEnum>(IList<SelectListItem> items, int selectedId) where TEnum : struct, Enum
+    {
+        items.Add(new SelectListItem(await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}.Common.All"), "0"));
+        foreach (var item in await default(TEnum).ToSelectListAsync(false))
+            items.Add(new SelectListItem(item.Text, item.Value, item.Value == selectedId.ToString()));
     }
 
     /// <summary>
