@@ -108,6 +108,11 @@ public class AdminPagesTests : IDisposable
         var offers = await GridAsync("/Admin/FnacDartyOffer/OfferList", ("AccountId", account.Id.ToString()));
         Assert.Equal([1, 2], offers.Select(offer => offer.ProductId).Order());
         Assert.All(offers, offer => Assert.Equal((int)FnacDartyOfferStatus.Pending, offer.StatusId));
+
+        //neither offer has a marketplace offer ID yet: the text search matches the product name and skips the empty ID
+        Task<List<Row>> SearchAsync(string text) => GridAsync("/Admin/FnacDartyOffer/OfferList", ("AccountId", account.Id.ToString()), ("SearchText", text));
+        Assert.Equal([2], (await SearchAsync("Espresso")).Select(offer => offer.ProductId));
+        Assert.Empty(await SearchAsync("no such product"));
         Assert.Contains("Espresso machine", await factory.CreateClient().GetStringAsync($"/Admin/FnacDartyOffer/List?accountId={account.Id}"));
     }
 

@@ -1,4 +1,7 @@
 // Stand-in for nopCommerce (Nop.Data): repositories over one in-memory store, async IQueryable helpers.
+// nopCommerce runs the plugin's queries as SQL, where a string test on a NULL column is false and a string function of
+// NULL is NULL; the stand-in's queryable (SqlNullQuery) rewrites each query so that LINQ-to-objects does the same.
+using System.Collections;
 using System.Linq.Expressions;
 using Nop.Core;
 
@@ -53,7 +56,7 @@ public class EntityRepository<TEntity>(MemoryDataStore store) : IRepository<TEnt
     protected TResult Use<TResult>(Func<List<BaseEntity>, Func<int>, TResult> action) => store.Use<TEntity, TResult>(action);
 
     /// <summary>A snapshot of the stored entities (the entities themselves are shared)</summary>
-    public IQueryable<TEntity> Table => Use((rows, _) => rows.Cast<TEntity>().ToList()).AsQueryable();
+    public IQueryable<TEntity> Table => new SqlNullQuery<TEntity>(Use((rows, _) => rows.Cast<TEntity>().ToList()).AsQueryable().Expression);
 
     public Task<TEntity> GetByIdAsync(int? id) =>
         Task.FromResult(id is > 0 ? Use((rows, _) => rows.FirstOrDefault(row => row.Id == id) as TEntity) : null);
@@ -107,8 +110,38 @@ public class EntityRepository<TEntity>(MemoryDataStore store) : IRepository<TEnt
 
     public Task<int> DeleteAsync(Expression<Func<TEntity, bool>> predicate)
     {
-        var match = predicate.Compile();
+        var match = SqlNullQuery<TEntity>.AsSql(predicate).Compile();
         return Task.FromResult(Use((rows, _) => rows.RemoveAll(row => match((TEntity)row))));
+    }
+}
+
+/// <summary>A LINQ-to-objects query whose string member calls on a null value give null (false for a test), as in SQL</summary>
+public class SqlNullQuery<T>(Expression expression) : IOrderedQueryable<T>, IQueryProvider
+{
+    public Type ElementType => typeof(T);
+    public Expression Expression => expression;
+    public IQueryProvider Provider => this;
+
+    /// <summary>Rewrites every instance call on a string into "value == null ? default : call"</summary>
+    public static TExpression AsSql<TExpression>(TExpression query) where TExpression : Expression => (TExpression)new NullStringCalls().Visit(query);
+
+    public IQueryable<TElement> CreateQuery<TElement>(Expression query) => new SqlNullQuery<TElement>(query);
+    public IQueryable CreateQuery(Expression query) =>
+        (IQueryable)Activator.CreateInstance(typeof(SqlNullQuery<>).MakeGenericType(query.Type.GetGenericArguments()[0]), query);
+    public TResult Execute<TResult>(Expression query) => ((IQueryProvider)new EnumerableQuery<T>(query)).Execute<TResult>(AsSql(query));
+    public object Execute(Expression query) => ((IQueryProvider)new EnumerableQuery<T>(query)).Execute(AsSql(query));
+    public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)new EnumerableQuery<T>(AsSql(expression))).GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    private class NullStringCalls : ExpressionVisitor
+    {
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            node = (MethodCallExpression)base.VisitMethodCall(node);
+            return node.Object?.Type == typeof(string)
+                ? Expression.Condition(Expression.Equal(node.Object, Expression.Constant(null, typeof(string))), Expression.Default(node.Type), node)
+                : node;
+        }
     }
 }
 
