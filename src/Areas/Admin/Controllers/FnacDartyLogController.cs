@@ -3,7 +3,6 @@ using MelveVo.Plugin.Marketplace.FnacDarty.Areas.Admin.Models;
 using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
 using MelveVo.Plugin.Marketplace.FnacDarty.Services;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;
 using Nop.Services;
 using Nop.Services.Catalog;
@@ -144,11 +143,7 @@ public class FnacDartyLogController : BaseAdminController
     {
         searchModel.SetGridPageSize();
 
-        var all = await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}.Common.All");
-        searchModel.AvailableAccounts.Add(new SelectListItem(all, "0"));
-        await _modelFactory.PrepareAccountsAsync(searchModel.AvailableAccounts, searchModel.AccountId);
-        foreach (var item in searchModel.AvailableAccounts)
-            item.Selected = item.Value == searchModel.AccountId.ToString();
+        await _modelFactory.PrepareAccountFilterAsync(searchModel.AvailableAccounts, searchModel.AccountId);
 
         await _modelFactory.PrepareEnumFilterAsync<FnacDartyLogType>(searchModel.AvailableLogTypes, searchModel.LogTypeId);
         await _modelFactory.PrepareEnumFilterAsync<FnacDartyLogLevel>(searchModel.AvailableLogLevels, searchModel.LogLevelId);

@@ -46,6 +46,19 @@ public partial class FnacDartyModelFactory
     }
 
     /// <summary>
+    /// Prepare the select items of an account search filter, with an "all" item first
+    /// </summary>
+    /// <param name="items">Select items to populate</param>
+    /// <param name="selectedId">Currently selected account identifier; 0 for all</param>
+    public virtual async Task PrepareAccountFilterAsync(IList<SelectListItem> items, int selectedId)
+    {
+        items.Add(new SelectListItem(await _localizationService.GetResourceAsync($"{FnacDartyDefaults.ResourcePrefix}.Common.All"), "0"));
+        await PrepareAccountsAsync(items, selectedId);
+        foreach (var item in items)
+            item.Selected = item.Value == selectedId.ToString();
+    }
+
+    /// <summary>
     /// Prepare the select items of an enum search filter, with an "all" item first
     /// </summary>
     /// <typeparam name="TEnum">Enum type</typeparam>
