@@ -77,10 +77,10 @@ public partial class FnacDartyHttpClient
 
     #region Utilities
 
-    [GeneratedRegex("(token=\")([^\"]*)(\")")]
+    [GeneratedRegex("(token=\"|<shop_partner_token>)([^\"<]*)(\"|</shop_partner_token>)")]
     private static partial Regex TokenRegex();
 
-    [GeneratedRegex("(<key>)([^<]*)(</key>)")]
+    [GeneratedRegex("(<key>)([^<]*)(</key>)", RegexOptions.IgnoreCase)]
     private static partial Regex KeyRegex();
 
     [GeneratedRegex("^\\s*(<\\?xml[^>]*encoding=[\"'])utf-16([\"'])", RegexOptions.IgnoreCase)]
@@ -102,7 +102,7 @@ public partial class FnacDartyHttpClient
     }
 
     /// <summary>
-    /// Enmascara las credenciales incluidas en el XML de la solicitud antes de registrarlo.
+    /// Enmascara las credenciales incluidas en el XML de la solicitud o de la respuesta antes de registrarlo.
     /// </summary>
     /// <param name="xml">Documento de solicitud a enmascarar.</param>
     protected static string MaskSecrets(string xml)
@@ -316,7 +316,7 @@ public partial class FnacDartyHttpClient
             result.DurationMs = (int)stopwatch.ElapsedMilliseconds;
 
             if (await IsDebugEnabledAsync())
-                await _zendatraLogger.LogMessageAsync($"API call attempt {attempt} to {url} -> HTTP {result.StatusCode} {result.Status} ({result.DurationMs} ms){Environment.NewLine}Request: {FnacDartyLogService.Truncate(requestBody)}{Environment.NewLine}Response: {FnacDartyLogService.Truncate(result.Body)}" + (string.IsNullOrEmpty(result.Error) ? string.Empty : Environment.NewLine + "Error: " + result.Error) + (result.IsSuccess && result.Errors.Any() ? Environment.NewLine + "Warnings: " + FnacXml.FormatErrors(result.Errors) : string.Empty));
+                await _zendatraLogger.LogMessageAsync($"API call attempt {attempt} to {url} -> HTTP {result.StatusCode} {result.Status} ({result.DurationMs} ms){Environment.NewLine}Request: {FnacDartyLogService.Truncate(requestBody)}{Environment.NewLine}Response: {FnacDartyLogService.Truncate(MaskSecrets(result.Body))}" + (string.IsNullOrEmpty(result.Error) ? string.Empty : Environment.NewLine + "Error: " + result.Error) + (result.IsSuccess && result.Errors.Any() ? Environment.NewLine + "Warnings: " + FnacXml.FormatErrors(result.Errors) : string.Empty));
 
             var retryDelay = canRetry ? GetRetryDelay(response, attempt) : TimeSpan.Zero;
 
