@@ -21,7 +21,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
 
 public partial class FnacDartyManager
 {
-    public async Task<(FnacDartyOrder Record, bool Accepted)> AcceptOrderAsync(FnacDartyAccount account, OrderInfo info, FnacDartyOrder record)
+    public async Task<(FnacDartyOrder Record, bool Errored)> AcceptOrderAsync(FnacDartyAccount account, OrderInfo info, FnacDartyOrder record)
     {
         var fnacOrderId = info.OrderId.Trim();
         var acceptableLines = info.Lines

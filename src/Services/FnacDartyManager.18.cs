@@ -132,7 +132,7 @@ public partial class FnacDartyManager
                         item.line.FnacState = lineResult?.State ?? FnacDartyDefaults.LineStateShipped;
                         await _fnacDartyOrderService.UpdateLineAsync(item.line);
                         confirmedLinesCount++;
-                        await AddOrderNoteAsync(order.Id, $"Fnac.Darty confirmed shipment for line {item.line.OrderDetailId} with {carrierCode} tracking number {item.line.TrackingNumber}.".Replace(" with  tracking", " with no tracking #"));
+                        await AddOrderNoteAsync(order.Id, $"Fnac.Darty confirmed shipment for line {item.line.OrderDetailId} with " + (string.IsNullOrEmpty(item.line.TrackingNumber) ? "no tracking #." : $"{carrierCode} tracking number {item.line.TrackingNumber}.".TrimStart()));
                     }
                     else
                     {

@@ -30,7 +30,7 @@ public partial class FnacDartyManager
         try
         {
             var (amountExclTax, taxRate) = await _taxService.GetProductPriceAsync(product, product.TaxCategoryId, amountInclTax,
-                priceIncludesTax: false, customer, includingCreditAmount: true);
+                includingTax: false, customer, priceIncludesTax: true);
 
             // A zero rate means no tax applied, so the given amount is passed back unchanged
             // rather than the service's figure.

@@ -6,12 +6,12 @@ namespace Nop.Services.Tax;
 
 public interface ITaxService
 {
-    Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, int taxCategoryId, decimal price, bool priceIncludesTax,
-        Customer customer, bool includingCreditAmount);
+    Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, int taxCategoryId, decimal price, bool includingTax,
+        Customer customer, bool priceIncludesTax);
 }
 
 public class TaxService : ITaxService
 {
-    public Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, int taxCategoryId, decimal price, bool priceIncludesTax,
-        Customer customer, bool includingCreditAmount) => Task.FromResult((price, 0m));
+    public Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, int taxCategoryId, decimal price, bool includingTax,
+        Customer customer, bool priceIncludesTax) => Task.FromResult((price, 0m));
 }
