@@ -112,8 +112,10 @@ public partial class FnacDartyManager
         //until their submission is confirmed (sufficient) through the batch results
         foreach (var (offer, update, dataHash) in batch)
         {
-            //do not downgrade an already published offer
-            if (offer.Status != FnacDartyOfferStatus.Active)
+            //do not downgrade an already published offer; a withdrawn one is removed
+            if (update.Treatment is not null)
+                offer.Status = FnacDartyOfferStatus.Removed;
+            else if (offer.Status != FnacDartyOfferStatus.Active)
                 offer.Status = FnacDartyOfferStatus.Submitted;
 
             offer.BatchId = batchId;
@@ -172,10 +174,6 @@ public partial class FnacDartyManager
             //give it back to the queue when it had never been uploaded yet
             if (IsOfferedOnFnacDarty(offer))
             {
-                if (offer.Status is FnacDartyOfferStatus.Pending or FnacDartyOfferStatus.Error
-                    or FnacDartyOfferStatus.Abandoned)
-                    offer.Status = FnacDartyOfferStatus.Active;
-
                 offer.NextAttemptOnUtc = null;
                 offer.SubmittedOnUtc = DateTime.UtcNow;
                 offer.LastError = CommonHelper.EnsureMaximumLength(reason, 4000);
@@ -187,7 +185,7 @@ public partial class FnacDartyManager
                         $"Offer {GetOfferText(offer)} removed ({reason})",
                         null, 0, offer.ProductId, offer.Ean);
 
-                return null;
+                return (FnacDartyOfferBuilder.BuildDeleteOffer(offer), null, false);
             }
 
             await SkipOfferAsync(account, offer, reason);

@@ -164,64 +164,77 @@ public partial class FnacDartyManager
             .Where(offer => !IsSkippedProductMarker(offer)).Take(FnacDartyDefaults.MaxRowsPerAdminRequest).ToList();
         result.Skipped = offerIds.Count - offers.Count;
 
-        foreach (var (account, accountOffers) in await GroupByAccountAsync(offers))
+        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
-            //process in-flight batches first
-            await ProcessBatchResultsAsync(account, accountOffers.Select(offer => offer.BatchId)
-                .Where(id => !string.IsNullOrEmpty(id)).ToList());
+            result.IsBusy = true;
+            return result;
+        }
 
-            //reload, the batch results job may have changed their state
-            var freshOffers = await _offerService.GetOffersByIdsAsync(accountOffers.Select(offer => offer.Id).ToList());
-
-            foreach (var offer in freshOffers)
+        try
+        {
+            foreach (var (account, accountOffers) in await GroupByAccountAsync(offers))
             {
-                result.Processed++;
+                //process in-flight batches first
+                await ProcessBatchResultsAsync(account, accountOffers.Select(offer => offer.BatchId)
+                    .Where(id => !string.IsNullOrEmpty(id)).ToList());
 
-                try
+                //reload, the batch results job may have changed their state
+                var freshOffers = await _offerService.GetOffersByIdsAsync(accountOffers.Select(offer => offer.Id).ToList());
+
+                foreach (var offer in freshOffers)
                 {
-                    var (response, page) = await _fnacDartyHttpClient.QueryOffersAsync(account, 1, 1, offer.Reference);
-                    if (!response.IsSuccess)
+                    result.Processed++;
+
+                    try
+                    {
+                        var (response, page) = await _fnacDartyHttpClient.QueryOffersAsync(account, 1, 1, offer.Reference);
+                        if (!response.IsSuccess)
+                        {
+                            result.Failed++;
+                            await _logService.LogAsync(account, FnacDartyLogType.Offer, FnacDartyLogLevel.Error,
+                                $"Refresh failed for offer {GetOfferText(offer)}: {response.Error}", response.FormatDetails(),
+                                0, offer.ProductId, offer.Ean);
+                            continue;
+                        }
+
+                        var item = page.Items.FirstOrDefault(item =>
+                            string.Equals(item.SellerSku?.Trim(), offer.Reference, StringComparison.InvariantCultureIgnoreCase));
+
+                        if (item is not null)
+                        {
+                            ApplyCatalogueOffer(offer, item);
+                            await _offerService.UpdateOfferAsync(offer);
+                            result.Succeeded++;
+                            continue;
+                        }
+
+                        if (string.IsNullOrEmpty(offer.BatchId) &&
+                            offer.Status is FnacDartyOfferStatus.Submitted or FnacDartyOfferStatus.Active)
+                        {
+                            await MarkOfferNotFoundAsync(offer);
+                            await _logService.LogAsync(account, FnacDartyLogType.Offer, FnacDartyLogLevel.Warning,
+                                $"Offer {GetOfferText(offer)} is no longer visible on FnacDarty, it will be re-submitted",
+                                response.FormatDetails(), 0, offer.ProductId, offer.Ean);
+                            result.Succeeded++;
+                        }
+                        else
+                        {
+                            result.Skipped++;
+                        }
+                    }
+                    catch (Exception exception)
                     {
                         result.Failed++;
                         await _logService.LogAsync(account, FnacDartyLogType.Offer, FnacDartyLogLevel.Error,
-                            $"Refresh failed for offer {GetOfferText(offer)}: {response.Error}", response.FormatDetails(),
+                            $"Refresh failed for offer {GetOfferText(offer)}: {exception.Message}", exception.ToString(),
                             0, offer.ProductId, offer.Ean);
-                        continue;
                     }
-
-                    var item = page.Items.FirstOrDefault(item =>
-                        string.Equals(item.SellerSku?.Trim(), offer.Reference, StringComparison.InvariantCultureIgnoreCase));
-
-                    if (item is not null)
-                    {
-                        ApplyCatalogueOffer(offer, item);
-                        await _offerService.UpdateOfferAsync(offer);
-                        result.Succeeded++;
-                        continue;
-                    }
-
-                    if (string.IsNullOrEmpty(offer.BatchId) &&
-                        offer.Status is FnacDartyOfferStatus.Submitted or FnacDartyOfferStatus.Active)
-                    {
-                        await MarkOfferNotFoundAsync(offer);
-                        await _logService.LogAsync(account, FnacDartyLogType.Offer, FnacDartyLogLevel.Warning,
-                            $"Offer {GetOfferText(offer)} is no longer visible on FnacDarty, it will be re-submitted",
-                            response.FormatDetails(), 0, offer.ProductId, offer.Ean);
-                        result.Succeeded++;
-                    }
-                    else
-                    {
-                        result.Skipped++;
-                    }
-                }
-                catch (Exception exception)
-                {
-                    result.Failed++;
-                    await _logService.LogAsync(account, FnacDartyLogType.Offer, FnacDartyLogLevel.Error,
-                        $"Refresh failed for offer {GetOfferText(offer)}: {exception.Message}", exception.ToString(),
-                        0, offer.ProductId, offer.Ean);
                 }
             }
+        }
+        finally
+        {
+            _firstLock.Release();
         }
 
         return result;

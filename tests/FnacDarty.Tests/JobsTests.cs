@@ -112,6 +112,25 @@ public class JobsTests
     }
 
     [Fact]
+    public async Task Upload_run_withdraws_an_uploaded_offer_whose_product_was_deleted()
+    {
+        using var factory = new HostFactory();
+        var account = await AddAccountAsync(factory);
+        var offer = new FnacDartyOffer { AccountId = account.Id, ProductId = 4, Ean = "E", Reference = "R", Status = FnacDartyOfferStatus.Error, OfferFnacId = "OF-1" };
+        await factory.RunAsync(services => services.GetRequiredService<FnacDartyOfferService>().InsertOfferAsync(offer));
+        await factory.PostFormAsync("/Admin/Product/Delete/4");
+
+        await factory.PostFormAsync("/Admin/FnacDartyConfiguration/RunTask", ("runButtonName", "UploadOffers"));
+
+        //the removal is sent, and stops at the marketplace request, whose element names are hidden strings
+        var errors = await factory.RunAsync(services => services.GetRequiredService<FnacDartyLogService>()
+            .SearchLogsAsync(logTypeId: (int)FnacDartyLogType.Offer, logLevelId: (int)FnacDartyLogLevel.Error));
+        Assert.Contains(nameof(FnacDartyHttpClient.UpdateOffersAsync), Assert.Single(errors).Details);
+        Assert.NotEqual(FnacDartyOfferStatus.Active, (await factory.RunAsync(services =>
+            services.GetRequiredService<FnacDartyOfferService>().GetOfferByIdAsync(offer.Id))).Status);
+    }
+
+    [Fact]
     public async Task Import_run_reaches_the_marketplace_request_for_each_importing_account()
     {
         using var factory = new HostFactory();
