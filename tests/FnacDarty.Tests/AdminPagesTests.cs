@@ -143,6 +143,7 @@ public class AdminPagesTests : IDisposable
 
         var account = await AddAccountAsync("Panel shop", active: false);
         Assert.DoesNotContain(productPanel, await client.GetStringAsync("/Admin/Product/Edit/1"));
+        Assert.Contains("Panel shop (Fnac Market) - inactive</option>", await client.GetStringAsync("/Admin/FnacDartyOrder/List"));
 
         await factory.RunAsync(async services =>
         {
