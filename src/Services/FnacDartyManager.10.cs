@@ -88,7 +88,7 @@ public partial class FnacDartyManager
     public virtual async Task<FnacDartyRunResult> SyncPriceStockAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new FnacDartyRunResult();
-        if (!await _fourthLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _priceStockLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -127,7 +127,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _fourthLock.Release();
+            _priceStockLock.Release();
         }
 
         return result;
@@ -152,7 +152,7 @@ public partial class FnacDartyManager
             .ToList();
 
         result.Skipped = offerIds.Count - offers.Count;
-        if (!await _fourthLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _priceStockLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
 
@@ -191,7 +191,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _fourthLock.Release();
+            _priceStockLock.Release();
         }
 
         return result;
@@ -275,7 +275,7 @@ public partial class FnacDartyManager
     public virtual async Task<FnacDartyRunResult> SendShipmentsAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new FnacDartyRunResult();
-        if (!await _fifthLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _shipmentLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -343,7 +343,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _fifthLock.Release();
+            _shipmentLock.Release();
         }
 
         return result;
@@ -368,7 +368,7 @@ public partial class FnacDartyManager
             .ToList();
 
         result.Skipped = recordIds.Count - records.Count;
-        if (!await _fifthLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _shipmentLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
 
@@ -422,7 +422,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _fifthLock.Release();
+            _shipmentLock.Release();
         }
 
         return result;

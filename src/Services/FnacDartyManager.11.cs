@@ -26,14 +26,14 @@ public partial class FnacDartyManager
 {
     #region Fields
 
-    private static readonly SemaphoreSlim _firstLock = new SemaphoreSlim(1, 1);
-    private static readonly SemaphoreSlim _secondLock = new SemaphoreSlim(1, 1);
-    private static readonly ConcurrentDictionary<int, DateTime> _firstTimestamps = new ConcurrentDictionary<int, DateTime>();
-    private static readonly SemaphoreSlim _thirdLock = new SemaphoreSlim(1, 1);
-    private static readonly SemaphoreSlim _fourthLock = new SemaphoreSlim(1, 1);
+    private static readonly SemaphoreSlim _offerLock = new SemaphoreSlim(1, 1);
+    private static readonly SemaphoreSlim _batchResultsLock = new SemaphoreSlim(1, 1);
+    private static readonly ConcurrentDictionary<int, DateTime> _lastCataloguePassTimes = new ConcurrentDictionary<int, DateTime>();
+    private static readonly SemaphoreSlim _orderImportLock = new SemaphoreSlim(1, 1);
+    private static readonly SemaphoreSlim _priceStockLock = new SemaphoreSlim(1, 1);
     private static readonly ConcurrentDictionary<int, DateTime> _secondTimestamps = new ConcurrentDictionary<int, DateTime>();
     private static readonly ConcurrentDictionary<int, int> _counters = new ConcurrentDictionary<int, int>();
-    private static readonly SemaphoreSlim _fifthLock = new SemaphoreSlim(1, 1);
+    private static readonly SemaphoreSlim _shipmentLock = new SemaphoreSlim(1, 1);
 
     #endregion
 
@@ -42,23 +42,21 @@ public partial class FnacDartyManager
     /// <summary>
     /// Builds the key of a Fnac.com merchant offer from its product and combination.
     /// </summary>
-    /// <param name="other">Mapping row</param>
+    /// <param name="offer">Mapping row</param>
     /// <returns>Offer key</returns>
-    internal static string BuildOfferKey(MelveVo.Plugin.Marketplace.FnacDarty.Domain.FnacDartyOffer other)
+    internal static string BuildOfferKey(FnacDartyOffer offer)
     {
-        FnacDartyOffer entity = other;
-        int id = entity.ProductId;
-        string text;
-        if (entity.CombinationId <= 0)
+        int id = offer.ProductId;
+        string combinationSuffix;
+        if (offer.CombinationId <= 0)
         {
-            text = "";
+            combinationSuffix = "";
         }
         else
         {
-            int combinationId = entity.CombinationId;
-            text = $"-{combinationId}";
+            combinationSuffix = $"-{offer.CombinationId}";
         }
-        return $"{id}{text}";
+        return $"{id}{combinationSuffix}";
     }
     #endregion
     #region Address wipe

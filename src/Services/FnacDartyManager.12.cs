@@ -42,7 +42,7 @@ public partial class FnacDartyManager
 
         foreach (var line in acceptableLines)
         {
-            var rejectionReason = (string)null;
+            string? rejectionReason = null;
             var (product, combination) = await FindKnownOrderLineProductAsync(account, line);
             if (product == null)
             {

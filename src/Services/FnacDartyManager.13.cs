@@ -142,7 +142,7 @@ public partial class FnacDartyManager
                 : (OrderStatus.Processing, ShippingStatus.NotYetShipped, FnacDartyShipmentStatus.WaitingForShipment);
         var shippingMethodCode = paidLines.Select(line => line.ShippingMethod).FirstOrDefault(code => code.HasValue);
 
-        var order = new Nop.Core.Domain.Orders.Order
+        var order = new Order
         {
             StoreId = account.StoreId,
             OrderGuid = Guid.NewGuid(),
@@ -248,7 +248,7 @@ public partial class FnacDartyManager
             warnings.Add("La devise EUR est introuvable, importée avec la devise principale.");
 
         var missingPostalAddressLines = info.Lines
-            .Where(TryGetPostalAddressProcessingState)
+            .Where(IsWaitingForPostalAddress)
             .ToList();
         if (missingPostalAddressLines.Any())
         {

@@ -58,12 +58,12 @@ public partial class FnacDartyManager
             case ProductKey.ManufacturerPartNumber:
             {
                 // Exact match on the product's MPN first, then on an attribute combination's.
-                var viaMpn = await _productRepository.Table
+                var mpnProduct = await _productRepository.Table
                     .Where(p => !p.Deleted && p.ManufacturerPartNumber == key)
                     .OrderBy(p => p.Id)
                     .FirstOrDefaultAsync();
-                if (viaMpn != null)
-                    return (viaMpn, null);
+                if (mpnProduct != null)
+                    return (mpnProduct, null);
 
                 var mpnVariant = await _productAttributeCombinationRepository.Table
                     .Where(c => c.ManufacturerPartNumber == key)
@@ -89,9 +89,9 @@ public partial class FnacDartyManager
         }
 
         // Default: the product's own SKU, then any attribute combination's.
-        var sku = await _productService.GetProductBySkuAsync(key);
-        if (sku != null)
-            return (sku, null);
+        var skuProduct = await _productService.GetProductBySkuAsync(key);
+        if (skuProduct != null)
+            return (skuProduct, null);
 
         var variant = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(key);
         if (variant == null)

@@ -10,24 +10,24 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
 
 public partial class FnacDartyManager
 {
-    public async Task AddTrackingInfoToFnacDartyOrderAsync(Nop.Core.Domain.Shipping.Shipment shipment)
+    public async Task AddTrackingInfoToFnacDartyOrderAsync(Shipment shipment)
     {
         var trackingNumber = GetTrackingNumber(shipment);
         if (string.IsNullOrEmpty(trackingNumber))
             return;
 
-        var order = await _fnacDartyOrderService.GetByOrderIdAsync(shipment.OrderId);
-        if (order is null)
+        var record = await _fnacDartyOrderService.GetByOrderIdAsync(shipment.OrderId);
+        if (record is null)
             return;
 
-        var account = await _accountService.GetAccountByIdAsync(order.AccountId);
+        var account = await _accountService.GetAccountByIdAsync(record.AccountId);
         if (account is null || !account.Active || !account.UploadShipments || !FnacDartyAccountService.HasCredentials(account))
             return;
 
         var orderItemIds = (await _shipmentService.GetShipmentItemsByShipmentIdAsync(shipment.Id))
             .Select(item => item.OrderItemId).ToList();
 
-        var lines = (await _fnacDartyOrderService.GetLinesAsync(order.Id))
+        var lines = (await _fnacDartyOrderService.GetLinesAsync(record.Id))
             .Where(line => line.ShippedByPlugin && string.IsNullOrEmpty(line.TrackingNumber) && !IsClosedLineState(line.FnacState)
                 && orderItemIds.Contains(line.OrderItemId)).ToList();
 
@@ -37,11 +37,11 @@ public partial class FnacDartyManager
         if (!string.IsNullOrEmpty(await CheckLicenseAsync()))
             return;
 
-        var carrierCode = GetCarrierCode(account, await _orderService.GetOrderByIdAsync(order.OrderId));
+        var carrierCode = GetCarrierCode(account, await _orderService.GetOrderByIdAsync(record.OrderId));
 
         var update = new OrderUpdate
         {
-            OrderId = order.FnacOrderId,
+            OrderId = record.FnacOrderId,
             Action = FnacDartyDefaults.OrderActionUpdate,
             Lines = lines.Select(line => new OrderUpdateLine
             {
@@ -76,18 +76,18 @@ public partial class FnacDartyManager
 
         if (updatedLines.Count == lines.Count)
         {
-            await AddOrderNoteAsync(order.OrderId,
+            await AddOrderNoteAsync(record.OrderId,
                 $"Tracking number {trackingNumber} ({carrierCode}): {FormatLines(updatedLines)}");
 
             await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Information,
-                $"Tracking number {trackingNumber} - FNAC order {order.FnacOrderId}",
-                response.FormatDetails(), order.OrderId, 0, order.FnacOrderId);
+                $"Tracking number {trackingNumber} - FNAC order {record.FnacOrderId}",
+                response.FormatDetails(), record.OrderId, 0, record.FnacOrderId);
             return;
         }
 
         // Some or all shipped lines could not be sent to FNAC.
         if (updatedLines.Any())
-            await AddOrderNoteAsync(order.OrderId,
+            await AddOrderNoteAsync(record.OrderId,
                 $"Tracking number {trackingNumber} ({carrierCode}): {FormatLines(updatedLines)}");
 
         var error = response.IsSuccess
@@ -95,7 +95,7 @@ public partial class FnacDartyManager
             : response.Error;
 
         await _logService.LogAsync(account, FnacDartyLogType.OrderUpdate, FnacDartyLogLevel.Error,
-            $"Tracking number {trackingNumber} - FNAC order {order.FnacOrderId}: {error}",
-            response.FormatDetails(), order.OrderId, 0, order.FnacOrderId);
+            $"Tracking number {trackingNumber} - FNAC order {record.FnacOrderId}: {error}",
+            response.FormatDetails(), record.OrderId, 0, record.FnacOrderId);
     }
 }

@@ -45,7 +45,7 @@ public partial class FnacDartyManager
         var carrierCode = GetCarrierCode(account, order);
         var trackingRequired = record.ShippingMethodCode is not null && FnacDartyDefaults.TrackingRequiredModes.Contains(record.ShippingMethodCode.Value);
         var shipLines = new List<(FnacDartyOrderLine line, Shipment shipment)>();
-        var coveredLines = new List<FnacDartyOrderLine>();
+        var partiallyShippedLines = new List<FnacDartyOrderLine>();
 
         foreach (var line in lines.Where(line => line.FnacState == FnacDartyDefaults.LineStateToShip && !line.ShippedByPlugin && line.OrderItemId > 0))
         {
@@ -57,7 +57,7 @@ public partial class FnacDartyManager
 
             if (shippedQuantity < line.Quantity)
             {
-                coveredLines.Add(line);
+                partiallyShippedLines.Add(line);
             }
             else
             {
@@ -65,10 +65,10 @@ public partial class FnacDartyManager
             }
         }
 
-        if (coveredLines.Any() && string.IsNullOrEmpty(record.LastError))
+        if (partiallyShippedLines.Any() && string.IsNullOrEmpty(record.LastError))
         {
-            await AddOrderNoteAsync(order.Id, $"{FormatLines(coveredLines)} has been shipped partially in nopCommerce; remaining quantities must be confirmed manually.");
-            record.LastError = $"Partially shipped lines require manual confirmation: {FormatLines(coveredLines)}";
+            await AddOrderNoteAsync(order.Id, $"{FormatLines(partiallyShippedLines)} has been shipped partially in nopCommerce; remaining quantities must be confirmed manually.");
+            record.LastError = $"Partially shipped lines require manual confirmation: {FormatLines(partiallyShippedLines)}";
         }
 
         var failures = new List<string>();
@@ -160,8 +160,8 @@ public partial class FnacDartyManager
             var shipmentItemIds = shipmentItems[shipment.Id].Select(item => item.OrderItemId).ToList();
             var sentLines = lines.Where(line => shipmentItemIds.Contains(line.OrderItemId)).ToList();
             if (sentLines.Any() && sentLines.All(line =>
-                line.ShippedByPlugin || FnacDartyManager.IsShippedLineState(line.FnacState) ||
-                FnacDartyManager.IsClosedLineState(line.FnacState) || FnacDartyManager.IsFulfilledByFnacDartyLineState(line.FnacState)))
+                line.ShippedByPlugin || IsShippedLineState(line.FnacState) ||
+                IsClosedLineState(line.FnacState) || IsFulfilledByFnacDartyLineState(line.FnacState)))
             {
                 await _genericAttributeService.SaveAttributeAsync(shipment, FnacDartyDefaults.ShipmentSentAttribute, DateTime.UtcNow.ToString("O", CultureInfo.InvariantCulture));
             }
@@ -175,13 +175,13 @@ public partial class FnacDartyManager
         }
 
         var allQtyCovered = lines.Where(line => line.OrderItemId > 0)
-            .All(line => line.ShippedByPlugin || FnacDartyManager.IsShippedLineState(line.FnacState)
-                      || FnacDartyManager.IsClosedLineState(line.FnacState) || FnacDartyManager.IsFulfilledByFnacDartyLineState(line.FnacState));
+            .All(line => line.ShippedByPlugin || IsShippedLineState(line.FnacState)
+                      || IsClosedLineState(line.FnacState) || IsFulfilledByFnacDartyLineState(line.FnacState));
         record.ShipmentStatus = allQtyCovered ? FnacDartyShipmentStatus.Shipped : FnacDartyShipmentStatus.WaitingForShipment;
         record.ShipmentAttempts = 0;
         record.NextShipmentAttemptOnUtc = null;
 
-        if (!coveredLines.Any())
+        if (!partiallyShippedLines.Any())
         {
             record.LastError = null;
         }

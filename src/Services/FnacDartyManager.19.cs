@@ -17,15 +17,15 @@ public partial class FnacDartyManager
     #region Methods
     public async Task UpdateFnacPricesAsync(FnacDartyAccount account, IList<FnacDartyOffer>? offers, int maxUpdates, bool force, FnacDartyRunResult result)
     {
-        var updates = new List<(FnacDartyOffer, OfferUpdate, bool, bool)>();
-        var migratedData = new List<string>();
+        var updates = new List<(FnacDartyOffer Offer, OfferUpdate Update, bool PriceChanged, bool StockChanged)>();
+        var skippedOffers = new List<string>();
 
         Currency currency = await _offerBuilder.GetEurCurrencyAsync();
         string? warning = null;
         if (account.UploadPrices && currency == null)
             warning = "la devise d'Euro est requise mais absente";
 
-        var nextOfferId = offers == null ? FnacDartyManager._nextPriceStockOfferIds.GetValueOrDefault(account.Id) : 0 ;
+        var nextOfferId = offers == null ? _nextPriceStockOfferIds.GetValueOrDefault(account.Id) : 0 ;
         var lastOfferId = nextOfferId;
         while (updates.Count < maxUpdates)
         {
@@ -57,7 +57,7 @@ public partial class FnacDartyManager
                         if (!fnacPrice.HasValue)
                         {
                             priceExists = false;
-                            migratedData.Add(GetOfferText(offer) + ", le prix n'a pas pu être calculé : " + priceError);
+                            skippedOffers.Add(GetOfferText(offer) + ", le prix n'a pas pu être calculé : " + priceError);
                         }
                     }
 
@@ -72,7 +72,7 @@ public partial class FnacDartyManager
                         int? stockToUse = stock ?? offer.LastStock;
                         if (!priceToUse.HasValue || !stockToUse.HasValue)
                         {
-                            migratedData.Add(GetOfferText(offer) + ", le prix ou le stock sont absents alors qu'il faut mettre à jour "
+                            skippedOffers.Add(GetOfferText(offer) + ", le prix ou le stock sont absents alors qu'il faut mettre à jour "
                                 + (priceToUse.HasValue ? "le stock" : "le prix") + " (valeur absente)");
                             continue;
                         }
@@ -101,28 +101,28 @@ public partial class FnacDartyManager
         }
 
         if (offers == null)
-            FnacDartyManager._nextPriceStockOfferIds[account.Id] = updates.Count >= maxUpdates ? lastOfferId : 0;
+            _nextPriceStockOfferIds[account.Id] = updates.Count >= maxUpdates ? lastOfferId : 0;
 
-        if (!string.IsNullOrEmpty(warning) && (!FnacDartyManager._currencyWarningDates.TryGetValue(account.Id, out DateTime lastWarning) ||  lastWarning < DateTime.UtcNow.AddDays(-1)))
+        if (!string.IsNullOrEmpty(warning) && (!_currencyWarningDates.TryGetValue(account.Id, out DateTime lastWarning) ||  lastWarning < DateTime.UtcNow.AddDays(-1)))
         {
-            FnacDartyManager._currencyWarningDates[account.Id] = DateTime.UtcNow;
+            _currencyWarningDates[account.Id] = DateTime.UtcNow;
             await _logService.LogAsync(account, FnacDartyLogType.PriceStock, FnacDartyLogLevel.Warning, warning);
         }
-        if (migratedData.Any())
+        if (skippedOffers.Any())
         {
-            result.Skipped += migratedData.Count;
+            result.Skipped += skippedOffers.Count;
             await _logService.LogAsync(
                 account,
                 FnacDartyLogType.PriceStock,
                 FnacDartyLogLevel.Warning,
-                $"{migratedData.Count} offres non mise à jour car des données des variantes sont incorrectes",
-                string.Join(Environment.NewLine, migratedData.Take(500)));
+                $"{skippedOffers.Count} offres non mise à jour car des données des variantes sont incorrectes",
+                string.Join(Environment.NewLine, skippedOffers.Take(500)));
         }
 
         if (updates.Any())
         {
             result.Processed += updates.Count;
-            (FnacDartyResponse response, string batchId) = await _fnacDartyHttpClient.UpdateOffersAsync(account, updates.Select(item => item.Item2).ToList());
+            (FnacDartyResponse response, string batchId) = await _fnacDartyHttpClient.UpdateOffersAsync(account, updates.Select(item => item.Update).ToList());
             if (!response.IsSuccess)
             {
                 result.Failed += updates.Count;
@@ -151,7 +151,7 @@ public partial class FnacDartyManager
                     FnacDartyLogType.PriceStock,
                     FnacDartyLogLevel.Information,
                     string.Format(CultureInfo.InvariantCulture, "{0} offres ont été transmises ({2} avec un prix et {3} avec un stock) : {1}",
-                        updates.Count, batchId, updates.Count(item => item.Item3), updates.Count(item => item.Item4)),
+                        updates.Count, batchId, updates.Count(item => item.PriceChanged), updates.Count(item => item.StockChanged)),
                     response.FormatDetails(),
                     0,
                     0,

@@ -295,7 +295,7 @@ public partial class FnacDartyManager
     protected virtual async Task ProcessBatchResultsAsync(FnacDartyAccount account, IList<string> batchIds = null)
     {
         //concurrent results processing would process a same batch (and its notifications) multiple times
-        await _secondLock.WaitAsync();
+        await _batchResultsLock.WaitAsync();
         try
         {
             batchIds ??= await _offerService.GetPendingBatchIdsAsync(account.Id, FnacDartyDefaults.MaxBatchChecksPerRun);
@@ -316,7 +316,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _secondLock.Release();
+            _batchResultsLock.Release();
         }
     }
     #endregion

@@ -4,6 +4,7 @@ using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
 using Nop.Services.Catalog;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace MelveVo.Plugin.Marketplace.FnacDarty.Services;
@@ -166,8 +167,8 @@ public partial class FnacDartyManager
 
         var combinationMatch = VariantReferenceRegex().Match(key);
         if (combinationMatch.Success && int.TryParse(combinationMatch.Groups["combinationId"].Value,
-            System.Globalization.NumberStyles.Integer,
-            System.Globalization.CultureInfo.InvariantCulture,
+            NumberStyles.Integer,
+            CultureInfo.InvariantCulture,
             out var combinationId))
         {
             var (keyProduct, _) = await ResolveOfferTargetAsync(combinationMatch.Groups["key"].Value, account);

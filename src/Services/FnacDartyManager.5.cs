@@ -41,10 +41,10 @@ public partial class FnacDartyManager
 
             var infos = result.Items.Where(i => !string.IsNullOrWhiteSpace(i.SellerSku)).ToList();
 
-            var providerOffers = await _offerService.GetOffersByReferencesAsync(account.Id,
+            var localOffers = await _offerService.GetOffersByReferencesAsync(account.Id,
                 infos.Select(i => i.SellerSku.Trim()).ToList());
 
-            var rows = providerOffers
+            var rows = localOffers
                 .GroupBy(x => x.Reference, StringComparer.InvariantCultureIgnoreCase)
                 .ToDictionary(group => group.Key, group => group.First(), StringComparer.InvariantCultureIgnoreCase);
 
@@ -77,23 +77,23 @@ public partial class FnacDartyManager
                     continue;
                 }
 
-                var skipped = await _offerService.GetOfferAsync(account.Id, product.Id, combination?.Id ?? 0);
+                var existingOffer = await _offerService.GetOfferAsync(account.Id, product.Id, combination?.Id ?? 0);
 
                 // Un marqueur peut exister pour un produit déjà relié par SKU/EAN : le retirer.
-                if (IsSkippedProductMarker(skipped))
+                if (IsSkippedProductMarker(existingOffer))
                 {
-                    await _offerService.DeleteOfferAsync(skipped);
-                    skipped = null;
+                    await _offerService.DeleteOfferAsync(existingOffer);
+                    existingOffer = null;
                 }
 
                 // Une déclaration existe déjà pour ce produit :
                 // ne pas la doubler par une liaison catalogue.
-                if (skipped != null)
+                if (existingOffer != null)
                 {
                     unknown++;
 
                     lines.Add(
-                        $"Offre marketplace sans fiche nopCommerce : référence {reference}, produit \"{info.ProductName}\" (nop#{product.Id}), déclaration déjà présente {skipped.Reference}");
+                        $"Offre marketplace sans fiche nopCommerce : référence {reference}, produit \"{info.ProductName}\" (nop#{product.Id}), déclaration déjà présente {existingOffer.Reference}");
 
                     continue;
                 }
@@ -153,10 +153,8 @@ public partial class FnacDartyManager
             var graceUtc = utcNow.Add(-FnacDartyDefaults.NewOfferGracePeriod);
             var activeOffers = await _offerService.GetActiveOffersAsync(account.Id);
 
-            foreach (var candidate in activeOffers)
+            foreach (var offer in activeOffers)
             {
-                var offer = candidate;
-
                 if (seen.Contains(offer.Id) || !string.IsNullOrEmpty(offer.BatchId))
                 {
                     continue;
@@ -218,7 +216,7 @@ public partial class FnacDartyManager
     {
         var result = new FnacDartyRunResult();
 
-        if (!await _firstLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _offerLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -270,7 +268,7 @@ public partial class FnacDartyManager
 
                     var utcNow = DateTime.UtcNow;
 
-                    var due = !_firstTimestamps.TryGetValue(account.Id, out var lastPassUtc) ||
+                    var due = !_lastCataloguePassTimes.TryGetValue(account.Id, out var lastPassUtc) ||
                         lastPassUtc < utcNow.Add(-FnacDartyDefaults.MinCataloguePassInterval);
 
                     if (due)
@@ -281,7 +279,7 @@ public partial class FnacDartyManager
 
                     if (due)
                     {
-                        _firstTimestamps[account.Id] = utcNow;
+                        _lastCataloguePassTimes[account.Id] = utcNow;
 
                         await RunCataloguePassAsync(account);
                     }
@@ -300,7 +298,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _firstLock.Release();
+            _offerLock.Release();
         }
 
         return result;

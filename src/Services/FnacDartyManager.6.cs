@@ -63,7 +63,7 @@ public partial class FnacDartyManager
             return result;
         }
 
-        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _offerLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -79,7 +79,7 @@ public partial class FnacDartyManager
 
                 // reload, the batch results job may have changed their state
                 var freshOffers = await _offerService.GetOffersByIdsAsync(accountOffers.Select(offer => offer.Id).ToList());
-                var toSend = new List<(FnacDartyOffer offer, bool toCreate)>();
+                var toSend = new List<(FnacDartyOffer offer, bool forced)>();
 
                 foreach (var offer in freshOffers)
                 {
@@ -103,7 +103,7 @@ public partial class FnacDartyManager
                     }
 
                     await _offerService.UpdateOfferAsync(offer);
-                    toSend.Add((offer, toCreate: true));
+                    toSend.Add((offer, forced: true));
                 }
 
                 if (toSend.Count > FnacDartyDefaults.MaxRowsPerAdminRequest)
@@ -117,7 +117,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _firstLock.Release();
+            _offerLock.Release();
         }
 
         return result;
@@ -164,7 +164,7 @@ public partial class FnacDartyManager
             .Where(offer => !IsSkippedProductMarker(offer)).Take(FnacDartyDefaults.MaxRowsPerAdminRequest).ToList();
         result.Skipped = offerIds.Count - offers.Count;
 
-        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _offerLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -234,7 +234,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _firstLock.Release();
+            _offerLock.Release();
         }
 
         return result;
@@ -261,7 +261,7 @@ public partial class FnacDartyManager
             .Take(FnacDartyDefaults.MaxRowsPerAdminRequest).ToList();
         result.Skipped = offerIds.Count - offers.Count;
 
-        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _offerLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -337,7 +337,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _firstLock.Release();
+            _offerLock.Release();
         }
 
         return result;

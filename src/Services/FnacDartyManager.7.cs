@@ -89,11 +89,11 @@ public partial class FnacDartyManager
         return record;
     }
 
-    protected virtual async Task<(IList<FnacDartyOrderLine> lines, IList<(FnacDartyOrderLine item, string fnacState)> changed)> SaveOrderLinesAsync(
+    protected virtual async Task<(IList<FnacDartyOrderLine> lines, IList<(FnacDartyOrderLine line, string previousState)> changed)> SaveOrderLinesAsync(
         FnacDartyOrder record, OrderInfo info)
     {
         var lines = (await _fnacDartyOrderService.GetLinesAsync(record.Id)).ToList();
-        var changed = new List<(FnacDartyOrderLine item, string fnacState)>();
+        var changed = new List<(FnacDartyOrderLine line, string previousState)>();
 
         // Lines with an OrderDetailId of zero or less have no stable key to match on and are
         // skipped.
@@ -109,7 +109,7 @@ public partial class FnacDartyManager
                     OrderDetailId = lineInfo.OrderDetailId,
                     ProductFnacId = CommonHelper.EnsureMaximumLength(lineInfo.ProductFnacId, 50),
                     OfferFnacId = CommonHelper.EnsureMaximumLength(lineInfo.OfferFnacId, 50),
-                    Reference = CommonHelper.EnsureMaximumLength(lineInfo.SellerSku, 100),
+                    Reference = CommonHelper.EnsureMaximumLength(lineInfo.SellerSku, FnacDartyDefaults.MaxReferenceLength),
                     ProductName = CommonHelper.EnsureMaximumLength(lineInfo.ProductName, 400),
                     Quantity = lineInfo.Quantity,
                     UnitPrice = lineInfo.Price,

@@ -123,14 +123,14 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
                 }
             }
 
-            var closed = changed.Where(item => item.Item1.OrderItemId > 0 && IsClosedLineState(item.Item1.FnacState)).Select(item => item.Item1).ToList();
+            var closed = changed.Where(item => item.line.OrderItemId > 0 && IsClosedLineState(item.line.FnacState)).Select(item => item.line).ToList();
             if (closed.Any())
             {
                 await AddOrderNoteAsync(order.Id, $"Fnac.com a fermé des lignes de cette commande : {FormatLines(closed)}. Les articles correspondants ne sont plus attendus.");
                 await _logService.LogAsync(account, FnacDartyLogType.OrderImport, FnacDartyLogLevel.Warning, $"Commande {record.FnacOrderId} : ligne(s) fermée(s) sur Fnac.com : {FormatLines(closed)}", orderId: order.Id, fnacOrderId: record.FnacOrderId);
             }
 
-            var notReceived = changed.Where(item => item.Item1.FnacState == FnacDartyDefaults.LineStateNotReceived).Select(item => item.Item1).ToList();
+            var notReceived = changed.Where(item => item.line.FnacState == FnacDartyDefaults.LineStateNotReceived).Select(item => item.line).ToList();
             if (notReceived.Any())
             {
                 await AddOrderNoteAsync(order.Id, $"Des lignes de cette commande n'ont pas été reçues par Fnac.com : {FormatLines(notReceived)}. Merci de remplir un ticket SAV si besoin.");

@@ -288,7 +288,7 @@ public partial class FnacDartyManager
     {
         var result = new FnacDartyRunResult();
 
-        if (!await _thirdLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _orderImportLock.WaitAsync(waitForRun ? FnacDartyDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -320,7 +320,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _thirdLock.Release();
+            _orderImportLock.Release();
         }
 
         return result;

@@ -24,14 +24,14 @@ public partial class FnacDartyManager
         if (!string.IsNullOrEmpty(licenseError))
             return (0, 0, 0, 0, licenseError);
 
-        if (!await _firstLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
+        if (!await _offerLock.WaitAsync(FnacDartyDefaults.ManualRunWait))
             return (0, 0, 0, 0, "An update is already running");
 
         try
         {
             await ProcessBatchResultsAsync(account);
 
-            _firstTimestamps[account.Id] = DateTime.UtcNow;
+            _lastCataloguePassTimes[account.Id] = DateTime.UtcNow;
             return await RunCataloguePassAsync(account);
         }
         catch (Exception exception)
@@ -42,7 +42,7 @@ public partial class FnacDartyManager
         }
         finally
         {
-            _firstLock.Release();
+            _offerLock.Release();
         }
     }
 }

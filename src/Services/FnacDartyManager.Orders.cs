@@ -36,7 +36,7 @@ public partial class FnacDartyManager
     /// Indicates whether a line waits for a postal address that the order export lacks.
     /// A line alone does not carry its delivery address, so no line is reported.
     /// </summary>
-    protected static bool TryGetPostalAddressProcessingState(OrderLineInfo line) => false;
+    protected static bool IsWaitingForPostalAddress(OrderLineInfo line) => false;
 
     /// <summary>
     /// Readable summary of FnacDarty lines for order notes.
@@ -49,13 +49,13 @@ public partial class FnacDartyManager
     /// </summary>
     protected static string GetShippingMethod(FnacDartyAccount account, int? code)
     {
-        var vendor = GetMarketplaceName(account);
+        var marketplaceName = GetMarketplaceName(account);
 
         if (!code.HasValue)
-            return vendor;
+            return marketplaceName;
 
         return FnacDartyDefaults.DeliveryModes.TryGetValue(code.Value, out var mode)
-            ? $"{vendor} - {mode}"
-            : $"{vendor} - {code.Value.ToString(CultureInfo.InvariantCulture)}";
+            ? $"{marketplaceName} - {mode}"
+            : $"{marketplaceName} - {code.Value.ToString(CultureInfo.InvariantCulture)}";
     }
 }
