@@ -285,12 +285,12 @@ public partial class FnacDartyHttpClient
             {
                 response = await _httpClient.SendAsync(request, requestTimeout.Token);
 
-                var bytesOfBody = await response.Content.ReadAsByteArrayAsync(requestTimeout.Token);
+                var bodyBytes = await response.Content.ReadAsByteArrayAsync(requestTimeout.Token);
 
                 stopwatch.Stop();
 
                 result.StatusCode = (int)response.StatusCode;
-                result.Body = DecodeBody(response, bytesOfBody);
+                result.Body = DecodeBody(response, bodyBytes);
                 result.Read(acceptedStatuses);
 
                 //429 y 503 permiten reintentar cualquier servicio; los errores 5xx solo las consultas

@@ -211,7 +211,7 @@ public class FnacDartyOfferService
     {
         return await _offerRepository.Table
             .Where(offer => offer.AccountId == accountId && offer.BatchId == null
-                && (offer.StatusId == 10 || (offer.StatusId == 50 && (offer.NextAttemptOnUtc == null
+                && (offer.StatusId == (int)FnacDartyOfferStatus.Pending || (offer.StatusId == (int)FnacDartyOfferStatus.Error && (offer.NextAttemptOnUtc == null
                     || offer.NextAttemptOnUtc <= utcNow))))
             .OrderBy(offer => offer.Id)
             .Take(maxCount)
@@ -227,7 +227,7 @@ public class FnacDartyOfferService
             .Join(_productRepository.Table, offer => offer.ProductId, product => product.Id,
                 (offer, product) => new { offer, product })
             .Where(item => item.offer.AccountId == accountId && item.offer.BatchId == null
-                && item.offer.StatusId == 30
+                && item.offer.StatusId == (int)FnacDartyOfferStatus.Active
                 && (item.offer.SubmittedOnUtc == null || item.product.UpdatedOnUtc > item.offer.SubmittedOnUtc))
             .OrderBy(item => item.offer.Id)
             .Select(item => item.offer)
@@ -265,7 +265,7 @@ public class FnacDartyOfferService
     public virtual async Task<IList<FnacDartyOffer>> GetActiveOffersAsync(int accountId)
     {
         return await _offerRepository.Table
-            .Where(offer => offer.AccountId == accountId && offer.StatusId == 30)
+            .Where(offer => offer.AccountId == accountId && offer.StatusId == (int)FnacDartyOfferStatus.Active)
             .ToListAsync();
     }
 
@@ -276,7 +276,7 @@ public class FnacDartyOfferService
     public virtual async Task<bool> IsCataloguePassDueAsync(int accountId, DateTime checkedBeforeUtc)
     {
         return await _offerRepository.Table.AnyAsync(offer =>
-            offer.AccountId == accountId && offer.StatusId == 30
+            offer.AccountId == accountId && offer.StatusId == (int)FnacDartyOfferStatus.Active
                 && (offer.LastStatusCheckUtc == null || offer.LastStatusCheckUtc < checkedBeforeUtc));
     }
 
@@ -287,7 +287,7 @@ public class FnacDartyOfferService
     {
         return await _offerRepository.Table
             .Where(offer => offer.AccountId == accountId && offer.Id > afterId && offer.BatchId == null
-                && offer.StatusId == 30)
+                && offer.StatusId == (int)FnacDartyOfferStatus.Active)
             .OrderBy(offer => offer.Id)
             .Take(count)
             .ToListAsync();
@@ -381,7 +381,7 @@ public class FnacDartyOfferService
     public virtual async Task<int> RetryFailedOffersAsync(int accountId)
     {
         var offers = await _offerRepository.Table.Where(offer => offer.AccountId == accountId
-            && (offer.StatusId == 50 || offer.StatusId == 60)).ToListAsync();
+            && (offer.StatusId == (int)FnacDartyOfferStatus.Error || offer.StatusId == (int)FnacDartyOfferStatus.Abandoned)).ToListAsync();
 
         foreach (var offer in offers)
         {

@@ -40,9 +40,9 @@ public class FnacDartyResponse
         Status = FnacXml.Attr(Root, "Status")?.ToUpperInvariant();
         Errors = FnacXml.Errors(Root);
         ErrorCode = Errors.FirstOrDefault(error => !string.IsNullOrEmpty(error.Code))?.Code;
-        var business = Service != FnacDartyDefaults.ServiceBatchStatus && Errors.Any(error => !error.IsWarning);
-        var authentication = string.Equals(ErrorCode, FnacDartyDefaults.ErrorAuthentication, StringComparison.InvariantCultureIgnoreCase);
-        IsSuccess = httpSuccess && Status != null && acceptedStatuses.Contains(Status) && !business && !authentication;
+        var businessError = Service != FnacDartyDefaults.ServiceBatchStatus && Errors.Any(error => !error.IsWarning);
+        var authenticationError = string.Equals(ErrorCode, FnacDartyDefaults.ErrorAuthentication, StringComparison.InvariantCultureIgnoreCase);
+        IsSuccess = httpSuccess && Status != null && acceptedStatuses.Contains(Status) && !businessError && !authenticationError;
         if (!IsSuccess)
         {
             var details = FnacXml.FormatErrors(Errors);

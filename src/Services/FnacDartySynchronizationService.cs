@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.IO.Compression;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 using MelveVo.Plugin.Marketplace.FnacDarty.Api;
@@ -241,7 +242,7 @@ public class FnacDartyOfferBuilder
     {
         var payload = BuildOffer(account, offer, null, null).ToXml().ToString(SaveOptions.DisableFormatting);
 
-        return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(payload)));
+        return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(payload)));
     }
 
     /// <summary>

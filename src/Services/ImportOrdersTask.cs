@@ -38,7 +38,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
         /// Executes a task
         /// </summary>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public async System.Threading.Tasks.Task ExecuteAsync()
+        public async Task ExecuteAsync()
         {
             var plugin = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(FnacDartyDefaults.SystemName);
             if (plugin?.Installed != true)
@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
             {
                 await _fnacDartyManager.ImportOrdersAsync();
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 await _logger.ErrorAsync($"{FnacDartyDefaults.SystemName} - Task execution was completed with errors: {exc.Message}", exc);
             }
@@ -58,7 +58,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
             {
                 await _fnacDartyManager.DeletePersonalDataAsync();
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 await _logger.ErrorAsync($"{FnacDartyDefaults.SystemName} - Task execution was completed with errors: {exc.Message}", exc);
             }
@@ -68,7 +68,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
             {
                 await _fnacDartyManager.DeleteOldLogRecordsAsync();
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 await _logger.ErrorAsync($"{FnacDartyDefaults.SystemName} - Task execution was completed with errors: {exc.Message}", exc);
             }

@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
         /// Executes a task
         /// </summary>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public async System.Threading.Tasks.Task ExecuteAsync()
+        public async Task ExecuteAsync()
         {
             var plugin = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(FnacDartyDefaults.SystemName);
             if (plugin?.Installed != true)
@@ -47,7 +47,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Services
             {
                 await _fnacDartyManager.UploadOffersAsync();
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 await _logger.ErrorAsync($"{FnacDartyDefaults.SystemName} - Task execution was completed with errors: {exc.Message}", exc);
             }
