@@ -30,7 +30,7 @@ namespace MelveVo.Plugin.Marketplace.FnacDarty.Api
             ProductUrl = FnacXml.Text(element, "ProductUrl"),
             Image = FnacXml.Text(element, "Image"),
             TimeToShip = FnacXml.Int(element, "TimeToShip"),
-            IsFulfilled = bool.TryParse(FnacXml.Text(element, "IsFulfilled"), out var f) ? f : (bool?)null
+            IsFulfilled = bool.TryParse(FnacXml.Text(element, "IsFulfilled"), out var isFulfilled) ? isFulfilled : null
         };
     }
 

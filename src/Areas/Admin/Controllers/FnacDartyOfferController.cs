@@ -5,6 +5,7 @@ using MelveVo.Plugin.Marketplace.FnacDarty.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;
+using Nop.Core.Domain.Catalog;
 using Nop.Services;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
@@ -237,7 +238,7 @@ public class FnacDartyOfferController : BaseAdminController
     /// <param name="pageIndex">Page index</param>
     /// <param name="pageSize">Page size</param>
     /// <returns>Page of products and their models</returns>
-    protected async Task<(IPagedList<Nop.Core.Domain.Catalog.Product> Products, IList<AddProductModel> Models)> SearchProductsAsync(AddProductSearchModel searchModel, int pageIndex, int pageSize)
+    protected async Task<(IPagedList<Product> Products, IList<AddProductModel> Models)> SearchProductsAsync(AddProductSearchModel searchModel, int pageIndex, int pageSize)
     {
         var products = await _productService.SearchProductsAsync(Math.Max(pageIndex, 0), Math.Max(pageSize, 1),
             searchModel.SearchCategoryId > 0 ? new List<int> { searchModel.SearchCategoryId } : null,

@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Marketplace.FnacDarty.Domain;
 using MelveVo.Plugin.Marketplace.FnacDarty.Services;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Services.Helpers;
@@ -44,7 +45,7 @@ public partial class FnacDartyModelFactory
     /// </summary>
     /// <param name="account">Fnac.com Darty account</param>
     /// <returns>Display name</returns>
-    public static string GetAccountDisplayName(Domain.FnacDartyAccount account)
+    public static string GetAccountDisplayName(FnacDartyAccount account)
     {
         return $"{account.Name} ({FnacDartyManager.GetMarketplaceName(account)})";
     }

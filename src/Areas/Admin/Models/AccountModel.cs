@@ -109,7 +109,7 @@ public record AccountModel : BaseNopEntityModel
     public string CarrierCodes { get; set; }
     #endregion
 
-    #region OffersEnhanced
+    #region Offers
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.FnacDarty.Account.Fields.OfferMode")]
     public int OfferModeId { get; set; }
     /// <summary>
