@@ -78,7 +78,7 @@ public class FnacDartyDefaults
 
     #endregion
 
-    #region Enum constants
+    #region XML
 
     /// <summary>
     /// XML namespace of the API messages

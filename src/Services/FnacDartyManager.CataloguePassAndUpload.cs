@@ -134,7 +134,6 @@ public partial class FnacDartyManager
 
                 seen.Add(row.Id);
                 linked++;
-                row = null;
             }
 
             if (page >= result.TotalPaging || !result.Items.Any())
@@ -252,7 +251,7 @@ public partial class FnacDartyManager
                     var pendingOffers = await _offerService.GetOffersToUploadAsync(account.Id, DateTime.UtcNow, limit);
 
                     var offers = pendingOffers
-                        .Select(offer => (Offer: offer, Pending: true))
+                        .Select(offer => (Offer: offer, Forced: true))
                         .ToList();
 
                     if (offers.Count < limit)
@@ -261,7 +260,7 @@ public partial class FnacDartyManager
 
                         offers.AddRange(changedOffers
                             .Where(offer => offers.All(item => item.Offer.Id != offer.Id))
-                            .Select(offer => (Offer: offer, Pending: false)));
+                            .Select(offer => (Offer: offer, Forced: false)));
                     }
 
                     await UploadOfferRowsAsync(account, offers, result);
